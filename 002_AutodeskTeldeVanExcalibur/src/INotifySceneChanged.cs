@@ -1,0 +1,45 @@
+namespace Autodesk.TeldeVan.Excalibur
+{
+	#region NodeVisibityChangedEventHandler
+	/**
+		<summary>  A delegate for handling a ReCap Mesh Revit node visibility change.  </summary>
+
+		<type_code>Rcmr/Delegate</type_code>
+	*/
+	#endregion
+	internal delegate void NodeVisibityChangedEventHandler(object sender, NodeVisibilityChangedEventArgs e);
+
+
+	#region SceneVisibityChangedEventHandler
+	/**
+		<summary>  A delegate for handling a ReCap Mesh Revit Scene visibility change.  </summary>
+
+		<param name="sender">
+		A reference to the object initiated the event.
+		</param>
+
+		<param name="e">
+		Passed metadata for the event.
+		</param>
+
+		<type_code>Rcmr/Delegate</type_code>
+	*/
+	#endregion
+	internal delegate void SceneVisibityChangedEventHandler(object sender, SceneVisibityChangedEventArgs e);
+
+
+	#region INotifySceneChanged
+	/**
+		<summary>  An interface for ReCap Mesh Revit Scene visibility changes.  </summary>
+
+		<type_code>Rcmr/Interface</type_code>
+	*/
+	#endregion
+	internal interface INotifySceneChanged
+	{
+		/// <summary>
+		/// The delegate type name is spelled Visibity; subscribers must use that spelling.
+		/// </summary>
+		event SceneVisibityChangedEventHandler SceneVisibityChanged;
+	}
+}
