@@ -15,5 +15,16 @@ namespace Autodesk.TeldeVan.Excalibur
     /// Consctruct a new MemoryUtil instance.
     /// </summary>
     private MemoryUtil() { }
+
+    /// <summary>
+    /// Bytes of physical memory free at the moment of the call.
+    /// </summary>
+    public ulong AvailableMemory
+    {
+      get
+      {
+        return new Microsoft.VisualBasic.Devices.ComputerInfo().AvailablePhysicalMemory;
+      }
+    }
   }
 }
