@@ -6,6 +6,7 @@ using System.Windows.Input;
 using Autodesk.Revit.UI;
 using Autodesk.TeldeVan.Excalibur.Resources;
 using Autodesk.TeldeVan.Excalibur.Rcmr;
+using Localization = Autodesk.TeldeVan.Excalibur.Resources.Localization;
 
 namespace Autodesk.TeldeVan.Excalibur
 {

@@ -146,13 +146,13 @@ namespace Autodesk.TeldeVan.Excalibur
                         offsetTransform = Transform.CreateTranslation(sceneOffset);
                     }
                     break;
-                case PositioningEnum.OriginToBoundingBoxBottom:
+                case PositioningEnum.CenterToCenter:
                     {
                         positioningTransform = Transform.Identity;
 
                         // cen is half the extent, not a point. With LowerBound (0,0,0) and
                         // UpperBound (10,10,4), cen is (5,5,2), so the translation is sceneOffset
-                        // minus (5,5,2), which moves the box midpoint onto sceneOffset. This case
+                        // minus (5,5,2), which moves the box midpoint onto the internal origin. This case
                         // reads documentProperties directly, so it is reached only when properties
                         // exist.
                         XYZ cen = (documentProperties.UpperBound - documentProperties.LowerBound) / 2.0;

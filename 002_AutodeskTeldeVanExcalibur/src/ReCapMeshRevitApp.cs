@@ -1362,10 +1362,10 @@ namespace Autodesk.TeldeVan.Excalibur
 
                 switch (renderGraph.SerialisationError)
                 {
-                    // Both major and minor version mismatches report the file version alongside
-                    // the software version.
-                    case RevitPluginSerialisation.SerialisationErrorEnum.SError_WrongVersionMajor:
-                    case RevitPluginSerialisation.SerialisationErrorEnum.SError_WrongVersionMinor:
+                    // A file version or a record format newer than this reader's reports the file
+                    // version alongside the software version.
+                    case RevitPluginSerialisation.SerialisationErrorEnum.SError_FileVersion:
+                    case RevitPluginSerialisation.SerialisationErrorEnum.SError_FormatVersion:
                         error = String.Format(Localization.ReCapMeshRevitApp_Load_Error_2, filePath, renderGraph.FileVersion, renderGraph.SoftwareVersion);
                         break;
 
@@ -1496,13 +1496,13 @@ namespace Autodesk.TeldeVan.Excalibur
 
                         switch (fileType)
                         {
-                            case FileTypeEnum.FType_Mesh:
-                            case FileTypeEnum.FType_BatchedMesh:
-                            case FileTypeEnum.FType_PointCloud:
+                            case FileTypeEnum.Prf:
+                            case FileTypeEnum.Pxf:
+                            case FileTypeEnum.Rcmr:
                                 renderGraph = loadRcmrRenderGraph(filePath);
                                 break;
 
-                            // File types other than mesh, batched mesh and point cloud get no
+                            // File types other than Prf, Pxf and Rcmr get no
                             // render graph. A link analytics event is still sent for them when
                             // sendAnalytics is true.
                             default:
@@ -1566,7 +1566,7 @@ namespace Autodesk.TeldeVan.Excalibur
                 foreach (CoordinationModel coordinationModel in coordinationModelSet)
                 {
                     // We are only concerned with models that have a shared location with the parent
-                    if (coordinationModel.Positioning != RcmrRenderGraph.PositioningEnum.PEnum_SharedCoordinates)
+                    if (coordinationModel.Positioning != PositioningEnum.BySharedCoordinates)
                     {
                         continue;
                     }
