@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Autodesk.Revit.DB
 {
-    public class DirectShape : Element
+    public partial class DirectShape : Element
     {
         private DirectShape(Document document, Category category) : base(document, category) { }
 

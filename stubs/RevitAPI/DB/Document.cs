@@ -18,7 +18,7 @@ namespace Autodesk.Revit.DB
     }
 
     // Reference identity, so the same document is one dictionary key wherever it is reached from.
-    public class Document
+    public partial class Document
     {
         private readonly Dictionary<ElementId, Element> m_Elements = new Dictionary<ElementId, Element>();
         private long m_NextId = 1000;
