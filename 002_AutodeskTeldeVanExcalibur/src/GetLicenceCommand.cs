@@ -1,0 +1,40 @@
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+
+namespace Autodesk.TeldeVan.Excalibur
+{
+    /// <summary>
+    /// Asks the licensing service for a licence again. The buttons follow the outcome through
+    /// ModuleSecurity.LicenseChanged, not through this command's result.
+    /// </summary>
+    [Transaction(TransactionMode.Manual)]
+    public class GetLicenceCommand : IExternalCommand, IExternalCommandAvailability
+    {
+        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+        {
+            try
+            {
+                new AnalyticsWaypoint(AnalyticsWaypoint.ComponentEnum.COMPONENT_RECAP_MESH_REVIT_PLUGIN, AnalyticsWaypoint.WAYPOINT_REVIT_PLUGIN_GET_LICENSE).send();
+            }
+            catch
+            {
+                //Ignore all analytics errors.
+            }
+
+            // Revit's main window is the process's main window; it owns any licensing dialog.
+            bool showDialogs = true;
+            ModuleSecurity.Instance.ValidateLicense(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle, showDialogs);
+
+            return Result.Succeeded;
+        }
+
+        /// <summary>
+        /// Available only while no licence is held.
+        /// </summary>
+        public bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories)
+        {
+            return !ModuleSecurity.Instance.CheckLicenseIsValid();
+        }
+    }
+}
