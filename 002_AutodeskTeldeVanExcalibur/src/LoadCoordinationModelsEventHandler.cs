@@ -1,6 +1,6 @@
 using Autodesk.Revit.UI;
 
-namespace Autodesk.TeldeVan.Excalibur
+namespace Autodesk.TeldeVan.Excalibur.Serialisation
 {
     /// <summary>
     /// Restores the mesh models of the active document from its bounding boxes, in Revit's API

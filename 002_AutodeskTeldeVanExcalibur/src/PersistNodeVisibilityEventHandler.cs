@@ -1,7 +1,7 @@
 using Autodesk.Revit.UI;
 using System.Collections.Generic;
 
-namespace Autodesk.TeldeVan.Excalibur
+namespace Autodesk.TeldeVan.Excalibur.Serialisation
 {
     /// <summary>
     /// Stores the node visibility of render graphs in the active document's bounding boxes, in

@@ -5,6 +5,7 @@ using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.TeldeVan.Excalibur.Rcmr;
+using Autodesk.TeldeVan.Excalibur.Serialisation;
 using Autodesk.TeldeVan.Excalibur.Tests.Rcmr;
 using Xunit;
 using Localization = Autodesk.TeldeVan.Excalibur.Resources.Localization;
