@@ -22,9 +22,9 @@ namespace Autodesk.TeldeVan.Excalibur
                 //Ignore all analytics errors.
             }
 
-            // Revit's main window is the process's main window; it owns any licensing dialog.
+            // The host's main window owns any licensing dialog, as at startup.
             bool showDialogs = true;
-            ModuleSecurity.Instance.ValidateLicense(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle, showDialogs);
+            ModuleSecurity.Instance.ValidateLicense(commandData.Application.MainWindowHandle, showDialogs);
 
             return Result.Succeeded;
         }

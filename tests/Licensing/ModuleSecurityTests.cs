@@ -48,11 +48,11 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.Licensing
         [Fact]
         public void ReportedChange_ReachesSubscribersUntilTheyDetach()
         {
-            List<LicenseChangedEventArgs> reported = reportedWhile(() => LicenseManager.RaiseLicenseChangedEvent(true, 2, "id", null, null, null, null, null, null, null, null, null, "NETWORK"));
+            List<LicenseChangedEventArgs> reported = reportedWhile(() => LicenseManager.RaiseLicenseChangedEvent(false, 2, "id", null, null, null, null, null, null, null, null, null, "NETWORK"));
             LicenseManager.RaiseLicenseChangedEvent(false, 0, null, null, null, null, null, null, null, null, null, null, null);
 
             LicenseChangedEventArgs e = Assert.Single(reported);
-            Assert.True(e.Authorized);
+            Assert.Equal(2, e.NumLicenseTotal);
             Assert.Equal("id", e.Id);
         }
 

@@ -117,6 +117,8 @@ namespace Autodesk.Revit.UI
 
         public bool IsValidObject { get { return true; } }
 
+        public IntPtr MainWindowHandle { get { return IntPtr.Zero; } }
+
         /// <summary>Set by the host; the document is linked back to this application.</summary>
         public UIDocument ActiveUIDocument
         {
