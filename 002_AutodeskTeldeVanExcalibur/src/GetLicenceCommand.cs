@@ -13,14 +13,7 @@ namespace Autodesk.TeldeVan.Excalibur
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            try
-            {
-                new AnalyticsWaypoint(AnalyticsWaypoint.ComponentEnum.COMPONENT_RECAP_MESH_REVIT_PLUGIN, AnalyticsWaypoint.WAYPOINT_REVIT_PLUGIN_GET_LICENSE).send();
-            }
-            catch
-            {
-                //Ignore all analytics errors.
-            }
+            CommandUtil.SendWaypoint(AnalyticsWaypoint.WAYPOINT_REVIT_PLUGIN_GET_LICENSE);
 
             // The host's main window owns any licensing dialog, as at startup.
             bool showDialogs = true;
