@@ -83,6 +83,9 @@ namespace Autodesk.Revit.UI
         /// <summary>A panel on the add-ins tab.</summary>
         public RibbonPanel CreateRibbonPanel(string panelName) { return CreateRibbonPanel("Add-Ins", panelName); }
 
+        /// <summary>Host only: the names of the tabs that hold panels.</summary>
+        public ICollection<string> RibbonTabNames { get { return m_Panels.Keys; } }
+
         public List<RibbonPanel> GetRibbonPanels(string tabName)
         {
             List<RibbonPanel> panels;
