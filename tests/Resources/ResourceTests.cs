@@ -57,6 +57,26 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.PluginResources
     }
 
     [Fact]
+    public void FileDialogFilters_AreLabelPatternPairs()
+    {
+      var patterns = new[]
+      {
+        Tuple.Create(FileDialogFilters.RCMR_Filter, "*.rcmr"),
+        Tuple.Create(FileDialogFilters.PRF_Filter, "*.prf"),
+        Tuple.Create(FileDialogFilters.PFX_Filter, "*.pxf"),
+        Tuple.Create(FileDialogFilters.RFT_Filter, "*.rft"),
+        // The Import/Export Transform commands offer CSV, then TXT.
+        Tuple.Create(FileDialogFilters.CSV_Filter + "|" + FileDialogFilters.TXT_Filter, "*.csv|*.txt"),
+      };
+      foreach (var filter in patterns)
+      {
+        string[] parts = filter.Item1.Split('|');
+        Assert.Equal(0, parts.Length % 2);
+        Assert.Equal(filter.Item2, string.Join("|", parts.Where((part, i) => i % 2 == 1)));
+      }
+    }
+
+    [Fact]
     public void CategoryManager_ReadsTheShippedMappings()
     {
       DataTable table = CategoryManager.Instance.DefaultDataTable;

@@ -570,7 +570,7 @@ namespace Autodesk.TeldeVan.Excalibur.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to CSV Files (*.csv)|*.csv.
+        ///   Looks up a localized string similar to CSV Files (*.csv).
         /// </summary>
         public static string FileDialog_CSV_Filter {
             get {
@@ -579,18 +579,16 @@ namespace Autodesk.TeldeVan.Excalibur.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to ReCap Mesh Revit Files (*.pvg;*.rcmr;*.prf;*.pod)|*.pvg;*.rcmr;*.prf;*.pod.
+        ///   Looks up a localized string similar to ReCap Mesh Revit Files (*.pvg;*.rcmr;*.prf;*.pod).
         /// </summary>
         public static string FileDialog_RCMR_Filter {
-            // The value is a filter in display|pattern form, so the part after the bar must stay a
-            // semicolon list of masks and must not be localized.
             get {
                 return ResourceManager.GetString("FileDialog_RCMR_Filter", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Revit Family Templates (*.rft)|*.rft.
+        ///   Looks up a localized string similar to Revit Family Templates (*.rft).
         /// </summary>
         public static string FileDialog_RFT_Filter {
             get {
@@ -599,7 +597,7 @@ namespace Autodesk.TeldeVan.Excalibur.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to TXT Files (*.txt)|*.txt.
+        ///   Looks up a localized string similar to TXT Files (*.txt).
         /// </summary>
         public static string FileDialog_TXT_Filter {
             get {
