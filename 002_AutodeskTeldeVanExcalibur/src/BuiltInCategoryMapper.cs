@@ -130,8 +130,9 @@ namespace Autodesk.TeldeVan.Excalibur
         /// </summary>
         public BuiltInCategory GetBuiltInCategory(string categoryName)
         {
-            BuiltInCategory builtInCategory = BuiltInCategory.OST_GenericModel;
-            m_CategoryNameMappings.TryGetValue(categoryName, out builtInCategory);
+            BuiltInCategory builtInCategory;
+            if (!m_CategoryNameMappings.TryGetValue(categoryName, out builtInCategory))
+                builtInCategory = BuiltInCategory.OST_GenericModel;
             return builtInCategory;
         }
 
@@ -140,8 +141,9 @@ namespace Autodesk.TeldeVan.Excalibur
         /// </summary>
         public string GetCategoryName(string builtInName)
         {
-            string catgeoryName = GENERIC_MODELS;
-            m_BuiltInCategoryNameMappings.TryGetValue(builtInName, out catgeoryName);
+            string catgeoryName;
+            if (!m_BuiltInCategoryNameMappings.TryGetValue(builtInName, out catgeoryName))
+                catgeoryName = GENERIC_MODELS;
             return catgeoryName;
         }
 

@@ -268,7 +268,7 @@ namespace Autodesk.TeldeVan.Excalibur
         // gives start 0 and end 1. Block 0 draws 534 vertices from 65001, and block 1 draws the
         // remaining 666 from 0.
         long start = offset / VertexBufferBlock.SPLIT_SIZE;
-        long end = (offset + numVertices) / VertexBufferBlock.SPLIT_SIZE;
+        long end = (offset + numVertices - 1) / VertexBufferBlock.SPLIT_SIZE;
 
         long handledVertices = 0;
         for (long n = start; n <= end; ++n)

@@ -58,6 +58,17 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.Commands
         }
 
         [Fact]
+        public void UnknownCategoryNames_FallBackToGenericModels()
+        {
+            Assert.Equal(BuiltInCategoryMapper.GENERIC_MODELS, BuiltInCategoryMapper.Instance.GetCategoryName("OST_Railings"));
+
+            new InjectGeometryEventHandler().AddLayerGeometryToDocument(m_Document, layer("Walls"), "Railings", Transform.Identity);
+
+            Assert.All(DirectShapes(m_Document), s => Assert.Equal(BuiltInCategory.OST_GenericModel, s.Category.BuiltInCategory));
+            Assert.Equal(2, DirectShapes(m_Document).Count);
+        }
+
+        [Fact]
         public void QueuedLayers_AreInjectedOnceWhenTheEventRuns_AndOnesWithoutGeometryAddNothing()
         {
             var handler = new InjectGeometryEventHandler();

@@ -111,6 +111,19 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.Rcmr
     }
 
     [Fact]
+    public void RenderScene_RangeEndingAtABlockBoundary_IsDrawnInOneCall()
+    {
+      // One object of 65535 vertices fills vertex block 0 exactly.
+      RcmrTestFile.Write(m_Path, wallVertices: new float[VertexBufferBlock.SPLIT_SIZE * 6]);
+      var graph = new RcmrRenderGraph(m_Path);
+      DrawContext.Reset();
+
+      graph.RenderScene(null, DisplayStyle.Shading);
+
+      Assert.Equal(21845, Assert.Single(DrawContext.FlushedDraws).PrimitiveCount);
+    }
+
+    [Fact]
     public void ServerRenderScene_WithoutLicence_DrawsNothing()
     {
       var graph = load();

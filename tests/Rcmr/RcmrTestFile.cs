@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace Autodesk.TeldeVan.Excalibur.Tests.Rcmr
@@ -44,11 +45,14 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.Rcmr
 
     /// <summary>
     /// Writes the file. schemaName picks the model nodes' kind ("IFC4", "IFC2x3", "Revit" or any
-    /// other); fileVersion and pluginVersion let a test write a file newer than the reader.
+    /// other); fileVersion and pluginVersion let a test write a file newer than the reader;
+    /// wallVertices, when given, replaces the two wall triangles by one object of those vertices.
     /// Returns the offset of the first geometry record (the walls'), which ends the index table.
     /// </summary>
-    internal static long Write(string path, string schemaName = "IFC4", string fileVersion = "1.4", uint pluginVersion = 2)
+    internal static long Write(string path, string schemaName = "IFC4", string fileVersion = "1.4", uint pluginVersion = 2, float[] wallVertices = null)
     {
+      float[] walls = wallVertices ?? WallVertices;
+      uint[] wallCounts = wallVertices == null ? new uint[] { 3, 3 } : new[] { (uint)(walls.Length / 6) };
       using (var writer = new BinaryWriter(File.Create(path)))
       {
         record(writer, "hdr", 0);
@@ -70,18 +74,18 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.Rcmr
         record(writer, "propertysets", 0);
         text(writer, "<PropertySets/>");
         record(writer, "scene", 0);
-        writer.Write((ulong)(WallVertices.Length / 6 + TileVertices.Length / 3));
+        writer.Write((ulong)(walls.Length / 6 + TileVertices.Length / 3));
         foreach (double value in new[] { OffsetX, OffsetY, OffsetZ, OffsetX, OffsetY, OffsetZ, OffsetX + SizeX, OffsetY + SizeY, OffsetZ + SizeZ })
           writer.Write(value);
 
         // Each entry's geometry position is patched in once its record is written.
         record(writer, "index_table", 1);
         writer.Write((ulong)2);
-        long wallsEntry = entry(writer, WallsId, (ulong)WallVertices.Length / 6, 2);
+        long wallsEntry = entry(writer, WallsId, (ulong)walls.Length / 6, (ulong)wallCounts.Length);
         long tileEntry = entry(writer, TileLayerId, (ulong)TileVertices.Length / 3, 1);
         long geometryStart = writer.BaseStream.Position;
         patch(writer, wallsEntry);
-        geometry(writer, PositionNormal, WallVertices, new uint[] { 3, 3 }, WallObjectIds);
+        geometry(writer, PositionNormal, walls, wallCounts, WallObjectIds.Take(wallCounts.Length).ToList());
         patch(writer, tileEntry);
         geometry(writer, Position, TileVertices, new uint[] { 3 }, new[] { TileLayerId });
         return geometryStart;
