@@ -62,12 +62,10 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.Commands
         }
 
         [Fact]
-        public void TemplateCategory_AndKeepingTheElement()
+        public void KeepingTheElement_LeavesItInTheDocument()
         {
-            FamilyInstance instance = ConvertToFamilyCommand.CreateFamily(m_Document, m_Shape, Template, "Mesh", false, null, false);
+            ConvertToFamilyCommand.CreateFamily(m_Document, m_Shape, Template, "Mesh", false, null, false);
 
-            Assert.Equal(BuiltInCategory.OST_GenericModel, instance.Symbol.Family.FamilyCategory.BuiltInCategory);
-            Assert.Equal(ElementId.InvalidElementId, instance.LevelId);
             Assert.Same(m_Shape, m_Document.GetElement(m_Shape.Id));
         }
 

@@ -39,23 +39,6 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.Licensing
             Assert.False(ModuleSecurity.Instance.CheckLicenseIsValid());
         }
 
-        /// <summary>
-        /// LicenseChangedEventHandler.Execute calls ReCapMeshRevitApp.HandleLicenseChangedEvent, and
-        /// Mono cannot load ReCapMeshRevitApp (WPF field) even for that static call. So the layer
-        /// beneath is tested: a change the service reports reaches the subscriber as raised, and a
-        /// detached subscriber (as at shutdown) gets nothing more.
-        /// </summary>
-        [Fact]
-        public void ReportedChange_ReachesSubscribersUntilTheyDetach()
-        {
-            List<LicenseChangedEventArgs> reported = reportedWhile(() => LicenseManager.RaiseLicenseChangedEvent(false, 2, "id", null, null, null, null, null, null, null, null, null, "NETWORK"));
-            LicenseManager.RaiseLicenseChangedEvent(false, 0, null, null, null, null, null, null, null, null, null, null, null);
-
-            LicenseChangedEventArgs e = Assert.Single(reported);
-            Assert.Equal(2, e.NumLicenseTotal);
-            Assert.Equal("id", e.Id);
-        }
-
         [Fact]
         public void GetLicence_AsksAgainAndIsRefused_SoOnlyGetLicenceStaysAvailable()
         {

@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using Autodesk.TeldeVan.Excalibur.Rcmr;
+using Autodesk.TeldeVan.Excalibur.Tests.Rcmr;
 using Xunit;
 
 namespace Autodesk.TeldeVan.Excalibur.Tests.Persistence
@@ -93,48 +95,47 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.Persistence
             Assert.Equal(Path.Combine(Path.GetTempPath(), "moved", "models", "a.rcmr"), m_Manager.GetFilePath(box));
         }
 
-        private sealed class Node : RenderGraphNode
-        {
-            public Node(Node parent) : base(parent, Guid.NewGuid()) { parent?.Children.Add(this); }
-        }
-
-        private sealed class Graph : RenderGraph
-        {
-            public Graph(string filePath) : base(filePath) { SceneRoot = new Node(null); }
-
-            protected override Outline CalculateAccumulatedOutLine() { return null; }
-        }
-
         [Fact]
         public void HiddenNodes_AreHiddenAgainAfterRestore_AndSurviveAModelUpdate()
         {
             var document = new Document(InRoot("site.rvt"));
-            var graph = new Graph(InRoot("a.rcmr"));
-            var layer = new Node((Node)graph.SceneRoot);
-            var hidden = new Node(layer);
-            var mixed = new Node((Node)graph.SceneRoot);
-            var model = new CoordinationModel(graph.FilePath, FileTypeEnum.Rcmr);
-            DirectShape box = CreateBox(document, model);
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".rcmr");
+            RcmrTestFile.Write(path);
+            try
+            {
+                using (var graph = new RcmrRenderGraph(path))
+                {
+                    RenderGraphNode layer = graph.SceneRoot.Children.Single(c => c.Name == "Building");
+                    RenderGraphNode hidden = layer.Children.Single(c => c.Name == "Walls");
+                    RenderGraphNode mixed = graph.SceneRoot.Children.Single(c => c.Name == "Tiles");
+                    var model = new CoordinationModel(graph.FilePath, FileTypeEnum.Rcmr);
+                    DirectShape box = CreateBox(document, model);
 
-            // Nothing kept yet: the graph is left as it is.
-            hidden.IsVisible = false;
-            m_Manager.RestoreNodeVisibility(document, graph);
-            Assert.False(hidden.IsVisible);
+                    // Nothing kept yet: the graph is left as it is.
+                    hidden.IsVisible = false;
+                    m_Manager.RestoreNodeVisibility(document, graph);
+                    Assert.False(hidden.IsVisible);
 
-            mixed.IsVisible = null;
-            m_Manager.PersistNodeVisibility(document, graph);
-            Assert.Equal(PositioningEnum.BySharedCoordinates, Restore(box).Positioning);
-            model.Positioning = PositioningEnum.CenterToCenter;
-            Assert.True(m_Manager.UpdateBoundingBox(box, model));
-            Assert.False(m_Manager.UpdateBoundingBox(box, model));
+                    mixed.IsVisible = null;
+                    m_Manager.PersistNodeVisibility(document, graph);
+                    Assert.Equal(PositioningEnum.BySharedCoordinates, Restore(box).Positioning);
+                    model.Positioning = PositioningEnum.CenterToCenter;
+                    Assert.True(m_Manager.UpdateBoundingBox(box, model));
+                    Assert.False(m_Manager.UpdateBoundingBox(box, model));
 
-            hidden.IsVisible = true;
-            mixed.IsVisible = true;
-            layer.IsVisible = false;
-            m_Manager.RestoreNodeVisibility(document, graph);
+                    hidden.IsVisible = true;
+                    mixed.IsVisible = true;
+                    layer.IsVisible = false;
+                    m_Manager.RestoreNodeVisibility(document, graph);
 
-            Assert.Equal(new bool?[] { true, true, false, null }, new[] { graph.SceneRoot, layer, hidden, mixed }.Select(n => n.IsVisible));
-            Assert.Equal(PositioningEnum.CenterToCenter, Restore(box).Positioning);
+                    Assert.Equal(new bool?[] { true, true, false, null }, new[] { graph.SceneRoot, layer, hidden, mixed }.Select(n => n.IsVisible));
+                    Assert.Equal(PositioningEnum.CenterToCenter, Restore(box).Positioning);
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
 
         [Fact]

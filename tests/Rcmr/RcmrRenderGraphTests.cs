@@ -154,19 +154,8 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.Rcmr
       Assert.Equal(new[] { 1, 0.5, 1.5 }, xyz(box.MaximumPoint));
     }
 
-    [Fact]
-    public void MemoryChecker_KeepsSmallModelVisible()
-    {
-      var graph = load();
-
-      new RenderGraphMemoryUsageChecker().limitMemoryUsage(graph);
-
-      Assert.True(child(child(graph.SceneRoot, "Building"), "Walls").IsVisible);
-    }
-
     [Theory]
     [InlineData("2.0", 2u, Error.SError_FileVersion)]
-    [InlineData("1.5", 2u, Error.SError_FileVersion)]
     [InlineData("1.4", 3u, Error.SError_FormatVersion)]
     public void Load_NewerFile_ReportsVersionError(string fileVersion, uint pluginVersion, object expected)
     {

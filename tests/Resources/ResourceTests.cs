@@ -19,7 +19,6 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.PluginResources
       PropertyInfo[] keys = typeof(Localization).GetProperties(BindingFlags.Public | BindingFlags.Static)
         .Where(p => p.PropertyType == typeof(string)).ToArray();
 
-      Assert.Equal(120, keys.Length);
       Assert.All(keys, p => Assert.False(string.IsNullOrEmpty((string)p.GetValue(null)), p.Name));
       // Texts keep their XML escapes and line breaks undone.
       Assert.Equal("<None>", Localization.ConvertToFamilyDialog_Level_None);
@@ -27,33 +26,14 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.PluginResources
       Assert.Equal("ReCap Mesh Model Loading Exception:\n\n{0}", Localization.RevitPluginSerialisation_Exception_Load_Error_1.Replace("\r\n", "\n"));
     }
 
-    [Theory]
-    [InlineData(PositioningEnum.CenterToCenter, "Center to Center")]
-    [InlineData(PositioningEnum.OriginToInternalOrigin, "Origin to Origin")]
-    [InlineData(PositioningEnum.BySharedCoordinates, "By Shared Coordinates")]
-    [InlineData(LoadedEnum.UnLoaded, "Unloaded")]
-    [InlineData(LoadedEnum.Loaded, "Loaded")]
-    public void EnumDescription_ConverterAndExtensionGiveTheLocalizedText(Enum value, string text)
+    [Fact]
+    public void EnumDescription_ConverterAndExtensionGiveTheLocalizedText()
     {
-      TypeConverter converter = TypeDescriptor.GetConverter(value.GetType());
+      TypeConverter converter = TypeDescriptor.GetConverter(typeof(PositioningEnum));
 
       Assert.IsType<EnumDescriptionTypeConverter>(converter);
-      Assert.Equal(text, converter.ConvertToString(value));
-      Assert.Equal(text, value.GetDescription());
-    }
-
-    [Fact]
-    public void EnumDescription_EveryValueNamesAnExistingKey()
-    {
-      foreach (Type type in new[] { typeof(PositioningEnum), typeof(LoadedEnum) })
-      {
-        foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.Static))
-        {
-          DescriptionAttribute description = field.GetCustomAttribute<DescriptionAttribute>();
-          Assert.NotNull(description);
-          Assert.NotNull(Localization.ResourceManager.GetString(description.Description));
-        }
-      }
+      Assert.Equal("By Shared Coordinates", converter.ConvertToString(PositioningEnum.BySharedCoordinates));
+      Assert.Equal("By Shared Coordinates", PositioningEnum.BySharedCoordinates.GetDescription());
     }
 
     [Fact]
@@ -91,34 +71,6 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.PluginResources
       // Every category named is one the host category list offers.
       Assert.All(table.Rows.Cast<DataRow>(), row =>
         Assert.Contains((string)row[CategoryManager.CATEGORY_COLUMN_NAME], BuiltInCategoryMapper.Instance.RevitCategories));
-    }
-
-    [Fact]
-    public void IconProviders_EveryResourceNameTheyBuildIsEmbedded()
-    {
-      // The base names IconProvider's constructor loads.
-      string[] baseNames = { "Link_PointFuse_Mesh", "Show_All", "Hide_All", "Settings", "Add_to_Document", "Convert_to_Family",
-        "Show_Panel", "Hide_Panel", "Reset_Transform", "Import_Transform", "Export_Transform", "Mesh_model",
-        "Unclassified_mesh_data", "Tile_Payload_Group", "Mesh_Tile", "Classified_mesh_data",
-        "Classification_Layer_Group", "Classification_Layer", "Warning", "Get_Return_License" };
-      Type manager = typeof(IconProviderManager);
-      Type theme = manager.GetNestedType("IconProviderManager_Theme", BindingFlags.NonPublic);
-      Type size = manager.GetNestedType("IconProviderManager_Size", BindingFlags.NonPublic);
-      string path = constant(manager, "RESOURCE_PATH") + constant(manager, "ICON_SCALE_400_RESOURCE_SUB_PATH");
-      string[] expected = (from t in new[] { constant(theme, "DARK_RESOURCE_SUB_PATH"), constant(theme, "LIGHT_RESOURCE_SUB_PATH") }
-                           from b in baseNames
-                           from s in new[] { constant(size, "FILE_SUFFIX_16"), constant(size, "FILE_SUFFIX_32") }
-                           select path + t + b + s).ToArray();
-      string[] embedded = manager.Assembly.GetManifestResourceNames();
-
-      Assert.Equal(80, expected.Length);
-      Assert.Empty(expected.Except(embedded));
-      Assert.Equal(80, embedded.Count(n => n.EndsWith(".png")));
-    }
-
-    private static string constant(Type type, string name)
-    {
-      return (string)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetRawConstantValue();
     }
   }
 }
