@@ -49,7 +49,7 @@ namespace ADPDesktopSDK
         }
     }
 
-    /// <summary>The SDK entry points. Every call is kept in a public list and returns 0.</summary>
+    /// <summary>The SDK entry points. Tracked events are kept in a public list; every call returns 0.</summary>
     public static class ADPDesktopSDKAPI
     {
         public enum HeartBeatType
@@ -64,15 +64,10 @@ namespace ADPDesktopSDK
             LI_FLOW_TYPE_STOP
         }
 
-        public static readonly List<Product> Sessions = new List<Product>();
         public static readonly List<KeyValuePair<string, Core>> TrackedEvents = new List<KeyValuePair<string, Core>>();
-        public static readonly List<KeyValuePair<string, HeartBeatType>> HeartBeats = new List<KeyValuePair<string, HeartBeatType>>();
-        public static readonly List<KeyValuePair<string, uint>> Crashes = new List<KeyValuePair<string, uint>>();
-        public static readonly List<LiFlowType> LiFlows = new List<LiFlowType>();
 
         public static int Initialize(Product product, out string sessionId)
         {
-            Sessions.Add(product);
             sessionId = Guid.NewGuid().ToString();
             return 0;
         }
@@ -83,22 +78,10 @@ namespace ADPDesktopSDK
             return 0;
         }
 
-        public static int OnCrash(string sessionId, uint fileCount, long fileHandle, long fileSize, string fileName)
-        {
-            Crashes.Add(new KeyValuePair<string, uint>(sessionId, fileCount));
-            return 0;
-        }
+        public static int OnCrash(string sessionId, uint fileCount, long fileHandle, long fileSize, string fileName) { return 0; }
 
-        public static int HeartBeat(string sessionId, HeartBeatType type)
-        {
-            HeartBeats.Add(new KeyValuePair<string, HeartBeatType>(sessionId, type));
-            return 0;
-        }
+        public static int HeartBeat(string sessionId, HeartBeatType type) { return 0; }
 
-        public static int UpdateLiFlow(LiFlowType type)
-        {
-            LiFlows.Add(type);
-            return 0;
-        }
+        public static int UpdateLiFlow(LiFlowType type) { return 0; }
     }
 }

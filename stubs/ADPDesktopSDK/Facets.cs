@@ -9,11 +9,10 @@ namespace ADPDesktopSDK.Facets
         public string ComponentName { get; set; }
         public string ComponentType { get; set; }
         public Dictionary<string, string> Attributes { get; } = new Dictionary<string, string>();
-        public Dictionary<string, string> Metrics { get; } = new Dictionary<string, string>();
 
         public void SetComponentAttribute(string name, string value) { Attributes[name] = value; }
 
-        public void SetComponentMetric(string name, string value) { Metrics[name] = value; }
+        public void SetComponentMetric(string name, string value) { }
     }
 
     /// <summary>Entitlement facet of an event.</summary>
@@ -27,8 +26,7 @@ namespace ADPDesktopSDK.Facets
         public string EntitlementEnd { get; set; }
         public string EntitlementValidity { get; set; }
         public string EntitlementStatus { get; set; }
-        public Dictionary<string, string> Properties { get; } = new Dictionary<string, string>();
 
-        public void SetEntitlementProperty(string name, string value) { Properties[name] = value; }
+        public void SetEntitlementProperty(string name, string value) { }
     }
 }

@@ -18,12 +18,7 @@ namespace Autodesk.Revit.ApplicationServices
         public string VersionName { get; set; } = "Autodesk Revit 2024";
         public string VersionBuild { get; set; } = "24.0.0.0";
 
-        // Host: raise each event.
-        public void RaiseApplicationInitialized() { ApplicationInitialized?.Invoke(this, new ApplicationInitializedEventArgs()); }
+        // Host: raise the document-opened event.
         public void RaiseDocumentOpened(Document document) { DocumentOpened?.Invoke(this, new DocumentOpenedEventArgs(document)); }
-        public void RaiseDocumentClosing(Document document) { DocumentClosing?.Invoke(this, new DocumentClosingEventArgs(document)); }
-        public void RaiseDocumentSavingAs(Document document, string pathName) { DocumentSavingAs?.Invoke(this, new DocumentSavingAsEventArgs(document, pathName)); }
-        public void RaiseLinkedResourceOpening() { LinkedResourceOpening?.Invoke(this, new LinkedResourceOpeningEventArgs()); }
-        public void RaiseDocumentChanged(DocumentChangedEventArgs args) { DocumentChanged?.Invoke(this, args); }
     }
 }

@@ -244,9 +244,6 @@ namespace Autodesk.Revit.DB
     public class ProjectLocation : Instance
     {
         internal ProjectLocation(Document document) : base(document, null) { }
-
-        // Host: sets the shared-coordinates transform.
-        public void SetTransform(Transform transform) { m_Transform = new Transform(transform); }
     }
 
     public class Level : Element

@@ -24,17 +24,10 @@ namespace Autodesk.Revit.DB
 
         public Creation.Document Create { get { return new Creation.Document(this); } }
 
-        // Host: whether Close was called.
-        public bool IsClosed { get; private set; }
-
         // Nothing is written; the path names the family when it is loaded.
         public void SaveAs(string filepath) { PathName = filepath; }
 
-        public bool Close(bool saveModified)
-        {
-            IsClosed = true;
-            return true;
-        }
+        public bool Close(bool saveModified) { return true; }
 
         // Loads this family document's family into the target: one type, named after the saved
         // file, whose geometry is that of the family document's DirectShapes.

@@ -77,18 +77,14 @@ namespace Autodesk.Revit.DB
 
     public abstract class Curve : GeometryObject
     {
-        private readonly XYZ[] m_EndPoints;
-
-        internal Curve(XYZ end0, XYZ end1) { m_EndPoints = new[] { end0, end1 }; }
-
-        public XYZ GetEndPoint(int index) { return m_EndPoints[index]; }
+        internal Curve() { }
     }
 
     public class Line : Curve
     {
-        private Line(XYZ end0, XYZ end1) : base(end0, end1) { }
+        private Line() { }
 
-        public static Line CreateBound(XYZ endpoint1, XYZ endpoint2) { return new Line(endpoint1, endpoint2); }
+        public static Line CreateBound(XYZ endpoint1, XYZ endpoint2) { return new Line(); }
     }
 
     public class GeometryElement : GeometryObject, IEnumerable<GeometryObject>
@@ -118,7 +114,6 @@ namespace Autodesk.Revit.DB
 
         // Three vertices per triangle.
         public IList<XYZ> Vertices { get; }
-        public int NumTriangles { get { return Vertices.Count / 3; } }
     }
 
     public class Options
@@ -127,11 +122,9 @@ namespace Autodesk.Revit.DB
 
     public class Color
     {
-        public Color(byte red, byte green, byte blue) { Red = red; Green = green; Blue = blue; }
+        public Color(byte red, byte green, byte blue) { Red = red; }
 
         public byte Red { get; }
-        public byte Green { get; }
-        public byte Blue { get; }
     }
 
     public class TessellatedFace

@@ -42,21 +42,18 @@ namespace Autodesk.Revit.DB.DirectContext3D
         public VertexFormatBits Bits { get; }
     }
 
-    /// <summary>Keeps the colours it is given.</summary>
+    /// <summary>Keeps the colour it is given.</summary>
     public class EffectInstance
     {
         public EffectInstance(VertexFormatBits bits) { Bits = bits; }
 
         public VertexFormatBits Bits { get; }
         public Color Color { get; private set; }
-        public Color AmbientColor { get; private set; }
-        public Color DiffuseColor { get; private set; }
-        public Color EmissiveColor { get; private set; }
 
         public void SetColor(Color color) { Color = color; }
-        public void SetAmbientColor(Color color) { AmbientColor = color; }
-        public void SetDiffuseColor(Color color) { DiffuseColor = color; }
-        public void SetEmissiveColor(Color color) { EmissiveColor = color; }
+        public void SetAmbientColor(Color color) { }
+        public void SetDiffuseColor(Color color) { }
+        public void SetEmissiveColor(Color color) { }
     }
 
     public class VertexPosition { public static int GetSizeInFloats() { return 3; } }
@@ -74,11 +71,8 @@ namespace Autodesk.Revit.DB.DirectContext3D
 
         public VertexBuffer(int sizeInFloats)
         {
-            SizeInFloats = sizeInFloats;
             m_Memory = Marshal.AllocHGlobal(sizeInFloats * sizeof(float));
         }
-
-        public int SizeInFloats { get; }
 
         public void Map(int sizeInFloats) { }
         public void Unmap() { }
@@ -101,16 +95,7 @@ namespace Autodesk.Revit.DB.DirectContext3D
 
     public class IndexTriangle
     {
-        public IndexTriangle(int index0, int index1, int index2)
-        {
-            Index0 = index0;
-            Index1 = index1;
-            Index2 = index2;
-        }
-
-        public int Index0 { get; }
-        public int Index1 { get; }
-        public int Index2 { get; }
+        public IndexTriangle(int index0, int index1, int index2) { }
 
         public static int GetSizeInShortInts() { return 3; }
     }
@@ -151,39 +136,33 @@ namespace Autodesk.Revit.DB.DirectContext3D
         public VertexBuffer VertexBuffer;
         public int VertexCount;
         public IndexBuffer IndexBuffer;
-        public int IndexCount;
         public VertexFormat VertexFormat;
-        public EffectInstance Effect;
         public PrimitiveType PrimitiveType;
         public int Start;
         public int PrimitiveCount;
-        public Transform WorldTransform;
     }
 
     /// <summary>Records what is drawn, so the host (or a test) can see it.</summary>
     public static class DrawContext
     {
-        public static Transform WorldTransform { get; private set; }
         public static List<FlushedDraw> FlushedDraws { get; } = new List<FlushedDraw>();
 
-        public static void SetWorldTransform(Transform transform) { WorldTransform = transform; }
+        public static void SetWorldTransform(Transform transform) { }
 
         public static void FlushBuffer(VertexBuffer vertexBuffer, int vertexCount, IndexBuffer indexBuffer, int indexCount,
             VertexFormat vertexFormat, EffectInstance effectInstance, PrimitiveType primitiveType, int start, int primitiveCount)
         {
             FlushedDraws.Add(new FlushedDraw
             {
-                VertexBuffer = vertexBuffer, VertexCount = vertexCount, IndexBuffer = indexBuffer, IndexCount = indexCount,
-                VertexFormat = vertexFormat, Effect = effectInstance, PrimitiveType = primitiveType,
-                Start = start, PrimitiveCount = primitiveCount, WorldTransform = WorldTransform
+                VertexBuffer = vertexBuffer, VertexCount = vertexCount, IndexBuffer = indexBuffer,
+                VertexFormat = vertexFormat, PrimitiveType = primitiveType, Start = start, PrimitiveCount = primitiveCount
             });
         }
 
-        /// <summary>Host only: forgets the draws and the world transform.</summary>
+        /// <summary>Host only: forgets the draws.</summary>
         public static void Reset()
         {
             FlushedDraws.Clear();
-            WorldTransform = null;
         }
     }
 }

@@ -34,28 +34,14 @@ namespace Autodesk.Revit.DB.ExternalService
 
     public interface IExternalService { }
 
-    /// <summary>Keeps its servers and the ids of the active ones.</summary>
+    /// <summary>Keeps the ids of the active servers.</summary>
     public class MultiServerService : IExternalService
     {
-        private readonly Dictionary<Guid, IExternalServer> m_Servers = new Dictionary<Guid, IExternalServer>();
         private List<Guid> m_ActiveServerIds = new List<Guid>();
 
-        public void AddServer(IExternalServer server) { m_Servers[server.GetServerId()] = server; }
+        public void AddServer(IExternalServer server) { }
 
-        public void RemoveServer(Guid serverId)
-        {
-            m_Servers.Remove(serverId);
-            m_ActiveServerIds.Remove(serverId);
-        }
-
-        public IExternalServer GetServer(Guid serverId)
-        {
-            IExternalServer server;
-            m_Servers.TryGetValue(serverId, out server);
-            return server;
-        }
-
-        public IList<Guid> GetRegisteredServerIds() { return new List<Guid>(m_Servers.Keys); }
+        public void RemoveServer(Guid serverId) { m_ActiveServerIds.Remove(serverId); }
 
         /// <summary>The live list: changes the caller makes to it take effect.</summary>
         public IList<Guid> GetActiveServerIds() { return m_ActiveServerIds; }

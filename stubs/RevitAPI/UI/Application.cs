@@ -102,9 +102,6 @@ namespace Autodesk.Revit.UI
 
         /// <summary>Host only.</summary>
         public void RaiseViewActivated(ViewActivatedEventArgs e) { ViewActivated?.Invoke(this, e); }
-
-        /// <summary>Host only.</summary>
-        public void RaiseThemeChanged() { ThemeChanged?.Invoke(this, EventArgs.Empty); }
     }
 
     /// <summary>The running application. The host builds it, from the start-up application to share its panes.</summary>
@@ -146,12 +143,6 @@ namespace Autodesk.Revit.UI
                 throw new Autodesk.Revit.Exceptions.ArgumentException("No dockable pane is registered with this id.");
             }
             return pane;
-        }
-
-        /// <summary>Host only.</summary>
-        public void RaiseDockableFrameVisibilityChanged(DockableFrameVisibilityChangedEventArgs e)
-        {
-            DockableFrameVisibilityChanged?.Invoke(this, e);
         }
     }
 

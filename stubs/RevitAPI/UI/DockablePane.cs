@@ -40,14 +40,10 @@ namespace Autodesk.Revit.UI
         internal DockablePane(DockablePaneId id, string title, DockablePaneProviderData data)
         {
             Id = id;
-            Title = title;
-            ProviderData = data;
             m_Shown = data.VisibleByDefault;
         }
 
         public DockablePaneId Id { get; }
-        public string Title { get; }
-        public DockablePaneProviderData ProviderData { get; }
         public bool IsValidObject { get { return true; } }
 
         public void Show() { m_Shown = true; }

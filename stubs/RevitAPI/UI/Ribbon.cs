@@ -15,20 +15,17 @@ namespace Autodesk.Revit.UI
         public bool Enabled { get; set; } = true;
         public bool Visible { get; set; } = true;
 
-        /// <summary>How many separators were added.</summary>
-        public int SeparatorCount { get; private set; }
-
         public RibbonItem AddItem(RibbonItemData itemData)
         {
             PushButtonData data = itemData as PushButtonData;
             RibbonItem item = data != null
-                ? new PushButton(data.Name, data.Text, data.AssemblyName, data.ClassName)
+                ? new PushButton(data.Name, data.Text)
                 : new RibbonItem(itemData.Name, null);
             m_Items.Add(item);
             return item;
         }
 
-        public void AddSeparator() { SeparatorCount++; }
+        public void AddSeparator() { }
 
         public IList<RibbonItem> GetItems() { return new List<RibbonItem>(m_Items); }
     }
@@ -49,14 +46,7 @@ namespace Autodesk.Revit.UI
 
     public class PushButtonData : ButtonData
     {
-        public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text)
-        {
-            AssemblyName = assemblyName;
-            ClassName = className;
-        }
-
-        public string AssemblyName { get; set; }
-        public string ClassName { get; set; }
+        public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text) { }
     }
 
     public class RibbonItem
@@ -90,14 +80,8 @@ namespace Autodesk.Revit.UI
 
     public class PushButton : RibbonButton
     {
-        internal PushButton(string name, string itemText, string assemblyName, string className) : base(name, itemText)
-        {
-            AssemblyName = assemblyName;
-            ClassName = className;
-        }
+        internal PushButton(string name, string itemText) : base(name, itemText) { }
 
-        public string AssemblyName { get; }
-        public string ClassName { get; }
         public string AvailabilityClassName { get; set; }
     }
 
@@ -106,20 +90,12 @@ namespace Autodesk.Revit.UI
         Url
     }
 
-    /// <summary>Launch opens nothing; it only counts.</summary>
+    /// <summary>Launch opens nothing.</summary>
     public class ContextualHelp
     {
-        public ContextualHelp(ContextualHelpType helpType, string helpPath)
-        {
-            HelpType = helpType;
-            HelpPath = helpPath;
-        }
+        public ContextualHelp(ContextualHelpType helpType, string helpPath) { }
 
-        public ContextualHelpType HelpType { get; }
-        public string HelpPath { get; }
-        public int LaunchCount { get; private set; }
-
-        public void Launch() { LaunchCount++; }
+        public void Launch() { }
     }
 
     public enum TaskDialogResult
