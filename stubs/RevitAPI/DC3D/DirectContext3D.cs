@@ -42,15 +42,11 @@ namespace Autodesk.Revit.DB.DirectContext3D
         public VertexFormatBits Bits { get; }
     }
 
-    /// <summary>Keeps the colour it is given.</summary>
     public class EffectInstance
     {
-        public EffectInstance(VertexFormatBits bits) { Bits = bits; }
+        public EffectInstance(VertexFormatBits bits) { }
 
-        public VertexFormatBits Bits { get; }
-        public Color Color { get; private set; }
-
-        public void SetColor(Color color) { Color = color; }
+        public void SetColor(Color color) { }
         public void SetAmbientColor(Color color) { }
         public void SetDiffuseColor(Color color) { }
         public void SetEmissiveColor(Color color) { }
