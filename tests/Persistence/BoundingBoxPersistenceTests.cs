@@ -25,6 +25,7 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.Persistence
 
         private readonly UIControlledApplication m_Application = new UIControlledApplication();
         private readonly BoundingBoxManager m_Manager;
+        private readonly string m_ModelPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".rcmr");
 
         public BoundingBoxPersistenceTests() { m_Manager = new BoundingBoxManager(m_Application); }
 
@@ -32,6 +33,7 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.Persistence
         {
             m_Manager.OnShutdown(m_Application);
             UpdaterRegistry.UnregisterUpdater(m_Manager.GetUpdaterId());
+            File.Delete(m_ModelPath);
         }
 
         private static string InRoot(params string[] parts) { return Path.Combine(new[] { Root }.Concat(parts).ToArray()); }
@@ -99,42 +101,34 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.Persistence
         public void HiddenNodes_AreHiddenAgainAfterRestore_AndSurviveAModelUpdate()
         {
             var document = new Document(InRoot("site.rvt"));
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".rcmr");
-            RcmrTestFile.Write(path);
-            try
+            RcmrTestFile.Write(m_ModelPath);
+            using (var graph = new RcmrRenderGraph(m_ModelPath))
             {
-                using (var graph = new RcmrRenderGraph(path))
-                {
-                    RenderGraphNode layer = graph.SceneRoot.Children.Single(c => c.Name == "Building");
-                    RenderGraphNode hidden = layer.Children.Single(c => c.Name == "Walls");
-                    RenderGraphNode mixed = graph.SceneRoot.Children.Single(c => c.Name == "Tiles");
-                    var model = new CoordinationModel(graph.FilePath, FileTypeEnum.Rcmr);
-                    DirectShape box = CreateBox(document, model);
+                RenderGraphNode layer = graph.SceneRoot.Children.Single(c => c.Name == "Building");
+                RenderGraphNode hidden = layer.Children.Single(c => c.Name == "Walls");
+                RenderGraphNode mixed = graph.SceneRoot.Children.Single(c => c.Name == "Tiles");
+                var model = new CoordinationModel(graph.FilePath, FileTypeEnum.Rcmr);
+                DirectShape box = CreateBox(document, model);
 
-                    // Nothing kept yet: the graph is left as it is.
-                    hidden.IsVisible = false;
-                    m_Manager.RestoreNodeVisibility(document, graph);
-                    Assert.False(hidden.IsVisible);
+                // Nothing kept yet: the graph is left as it is.
+                hidden.IsVisible = false;
+                m_Manager.RestoreNodeVisibility(document, graph);
+                Assert.False(hidden.IsVisible);
 
-                    mixed.IsVisible = null;
-                    m_Manager.PersistNodeVisibility(document, graph);
-                    Assert.Equal(PositioningEnum.BySharedCoordinates, Restore(box).Positioning);
-                    model.Positioning = PositioningEnum.CenterToCenter;
-                    Assert.True(m_Manager.UpdateBoundingBox(box, model));
-                    Assert.False(m_Manager.UpdateBoundingBox(box, model));
+                mixed.IsVisible = null;
+                m_Manager.PersistNodeVisibility(document, graph);
+                Assert.Equal(PositioningEnum.BySharedCoordinates, Restore(box).Positioning);
+                model.Positioning = PositioningEnum.CenterToCenter;
+                Assert.True(m_Manager.UpdateBoundingBox(box, model));
+                Assert.False(m_Manager.UpdateBoundingBox(box, model));
 
-                    hidden.IsVisible = true;
-                    mixed.IsVisible = true;
-                    layer.IsVisible = false;
-                    m_Manager.RestoreNodeVisibility(document, graph);
+                hidden.IsVisible = true;
+                mixed.IsVisible = true;
+                layer.IsVisible = false;
+                m_Manager.RestoreNodeVisibility(document, graph);
 
-                    Assert.Equal(new bool?[] { true, true, false, null }, new[] { graph.SceneRoot, layer, hidden, mixed }.Select(n => n.IsVisible));
-                    Assert.Equal(PositioningEnum.CenterToCenter, Restore(box).Positioning);
-                }
-            }
-            finally
-            {
-                File.Delete(path);
+                Assert.Equal(new bool?[] { true, true, false, null }, new[] { graph.SceneRoot, layer, hidden, mixed }.Select(n => n.IsVisible));
+                Assert.Equal(PositioningEnum.CenterToCenter, Restore(box).Positioning);
             }
         }
 
