@@ -43,6 +43,7 @@ namespace Autodesk.TeldeVan.Excalibur
 
             m_ElementIdsMarkedForDelete = new HashSet<ElementId>();
             m_ElementIdsMarkedForAddition = new HashSet<ElementId>();
+            m_ElementIdsMarkedForUpdate = new HashSet<ElementId>();
 
             // sign up for notifications
             UpdaterRegistry.RegisterUpdater(this);
@@ -530,6 +531,9 @@ namespace Autodesk.TeldeVan.Excalibur
                     boundingBox.Name = name;
                     if (null != modelPathParam)
                     {
+                        // Marked for this transaction only, so Execute does not take the plug-in's
+                        // own path change for a rename by hand.
+                        m_ElementIdsMarkedForUpdate.Add(boundingBox.Id);
                         modelPathParam.Set(path);
                     }
                     Element type = document.GetElement(boundingBox.TypeId);
@@ -544,6 +548,7 @@ namespace Autodesk.TeldeVan.Excalibur
                     boundingBox.ApplicationDataId = persistentData;
                     t.Commit();
                 }
+                m_ElementIdsMarkedForUpdate.Remove(boundingBox.Id);
             }
             return true;
         }
@@ -670,8 +675,8 @@ namespace Autodesk.TeldeVan.Excalibur
 
                         // Name and type parameter changes are not undone here; each posts an
                         // Error-severity failure that Revit presents to the user for the
-                        // transaction.
-                        if (data.IsChangeTriggered(elementId, Element.GetChangeTypeParameter(nameParam)))
+                        // transaction. The path set by UpdateBoundingBox is not reported.
+                        if (data.IsChangeTriggered(elementId, Element.GetChangeTypeParameter(nameParam)) && !m_ElementIdsMarkedForUpdate.Contains(elementId))
                         {
                             FailureMessage failure = new FailureMessage(m_NameChangedFailurerId);
                             failure.SetFailingElement(elementId);
@@ -803,6 +808,7 @@ namespace Autodesk.TeldeVan.Excalibur
         private FailureDefinitionId m_NameChangedFailurerId;
         private HashSet<ElementId> m_ElementIdsMarkedForDelete;
         private HashSet<ElementId> m_ElementIdsMarkedForAddition;
+        private HashSet<ElementId> m_ElementIdsMarkedForUpdate;
         private HashSet<string> m_SupportedApplicationIds;
 
         private static readonly string boundingboxID = "_BoundingBox";

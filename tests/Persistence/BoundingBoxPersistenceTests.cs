@@ -194,10 +194,13 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.Persistence
         }
 
         [Fact]
-        public void BoxesChangedByHand_AreReported_ButNotOnesThePlugInRemoves()
+        public void BoxesChangedByHand_AreReported_ButNotOnesThePlugInRemovesOrUpdates()
         {
             var document = new Document(InRoot("site.rvt"));
             DirectShape[] boxes = "abcd".Select(c => CreateBox(document, new CoordinationModel(InRoot(c + ".rcmr"), FileTypeEnum.Rcmr))).ToArray();
+            // The plug-in writes a relinked model's new path without a report; a later rename by hand is reported.
+            Assert.True(m_Manager.UpdateBoundingBox(boxes[2], new CoordinationModel(InRoot("moved", "c.rcmr"), FileTypeEnum.Rcmr)));
+            Assert.Empty(document.PostedFailures);
             ElementId copyId;
             using (var t = new Transaction(document, "by hand"))
             {
