@@ -25,6 +25,7 @@ namespace Autodesk.TeldeVan.Excalibur
 		internal void setProperty(string propName, int   val) {    m_Properties[propName] = new MetaProperty(propName, val); }
 		internal void setProperty(string propName, uint  val) {    m_Properties[propName] = new MetaProperty(propName, val); }
 		internal void setProperty(string propName, long  val) {    m_Properties[propName] = new MetaProperty(propName, val); }
+		internal void setProperty(string propName, ulong val) {    m_Properties[propName] = new MetaProperty(propName, val); }
 		internal void setProperty(string propName, bool  val) {    m_Properties[propName] = new MetaProperty(propName, val); }
 		internal void setProperty(string propName, string val) {   m_Properties[propName] = new MetaProperty(propName, val); }
 		internal void setProperty(string propName, float val) {    m_Properties[propName] = new MetaProperty(propName, val); }
@@ -68,6 +69,11 @@ namespace Autodesk.TeldeVan.Excalibur
 			m_Value = val;
 		}
 		public MetaProperty(string propertyName, long val)
+		{
+			m_PropertyName = propertyName;
+			m_Value = val;
+		}
+		public MetaProperty(string propertyName, ulong val)
 		{
 			m_PropertyName = propertyName;
 			m_Value = val;

@@ -27,7 +27,9 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.Rcmr
     private RcmrRenderGraph load(string schemaName = "IFC4")
     {
       RcmrTestFile.Write(m_Path, schemaName);
-      return new RcmrRenderGraph(m_Path);
+      // Another program reading the file, as a viewer would, leaves it readable to the plug-in.
+      using (File.OpenRead(m_Path))
+        return new RcmrRenderGraph(m_Path);
     }
 
     private static RenderGraphNode child(RenderGraphNode node, string name)
@@ -91,8 +93,11 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.Rcmr
       var walls = child(child(graph.SceneRoot, "Building"), "Walls");
       DrawContext.Reset();
 
-      graph.RenderScene(null, DisplayStyle.Shading);
-      graph.RenderScene(null, DisplayStyle.Shading);
+      using (File.OpenRead(m_Path))
+      {
+        graph.RenderScene(null, DisplayStyle.Shading);
+        graph.RenderScene(null, DisplayStyle.Shading);
+      }
 
       Assert.Equal(2, DrawContext.FlushedDraws.Count);
       Assert.Single(walls.Geometry);

@@ -94,7 +94,7 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
 
             try
             {
-                using (BinaryReader binaryReader = new (File.Open(renderGraph.FilePath, FileMode.Open)))
+                using (BinaryReader binaryReader = new (File.OpenRead(renderGraph.FilePath)))
                 {
                     m_BinaryReader = binaryReader;
                     bRetValue = serialise(renderGraph);
@@ -117,7 +117,7 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
 
             try
             {
-                using (BinaryReader binaryReader = new (File.Open(filePath, FileMode.Open)))
+                using (BinaryReader binaryReader = new (File.OpenRead(filePath)))
                 {
                     m_BinaryReader = binaryReader;
                     bRetValue = serialise(geometryBucketCollection);
@@ -635,7 +635,7 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
                         {
                             UInt64 uuVal = m_BinaryReader.ReadUInt64();
 
-                            if (metaDataTable != null) metaDataTable.setProperty(strName, (float)uuVal);
+                            if (metaDataTable != null) metaDataTable.setProperty(strName, uuVal);
                         }
                         break;
 

@@ -62,7 +62,7 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
         {
             bool deserialised = false;
             m_FilePath = renderGraph.FilePath;
-            using (BinaryReader reader = new BinaryReader(File.Open(renderGraph.FilePath, FileMode.Open)))
+            using (BinaryReader reader = new BinaryReader(File.OpenRead(renderGraph.FilePath)))
             {
                 deserialised = serialise(reader, renderGraph);
             }
@@ -106,7 +106,7 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
             ulong? objectCount = tableEntry.ObjectCount;
             if (!objectCount.HasValue)
             {
-                using (BinaryReader reader = new BinaryReader(File.Open(m_FilePath, FileMode.Open)))
+                using (BinaryReader reader = new BinaryReader(File.OpenRead(m_FilePath)))
                 {
                     reader.BaseStream.Position = tableEntry.GeometryPosition;
                     updateObjectCount(reader, tableEntry);
@@ -130,7 +130,7 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
             }
 
             bool deserialised = false;
-            using (BinaryReader reader = new BinaryReader(File.Open(m_FilePath, FileMode.Open)))
+            using (BinaryReader reader = new BinaryReader(File.OpenRead(m_FilePath)))
             {
                 reader.BaseStream.Position = tableEntry.GeometryPosition;
                 ulong vertexCount = tableEntry.VertexCount;
@@ -154,7 +154,7 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
             }
 
             IList<RevitSurface> revitSurfaces = null;
-            using (BinaryReader reader = new BinaryReader(File.Open(m_FilePath, FileMode.Open)))
+            using (BinaryReader reader = new BinaryReader(File.OpenRead(m_FilePath)))
             {
                 reader.BaseStream.Position = tableEntry.GeometryPosition;
                 revitSurfaces = getRevitSurfaces(reader, renderGraphNode, material, transform);
