@@ -53,7 +53,7 @@ namespace Autodesk.TeldeVan.Excalibur
 
                 if(File.Exists(categoryMappingFilePath))
                 {
-                    var fileStream = new FileStream(categoryMappingFilePath, FileMode.Open);
+                    var fileStream = File.OpenRead(categoryMappingFilePath);
                     serialiser = new DataTableSerialisation(fileStream);
                     m_RevitCategoryMappingsTable = serialiser.Load();
                 }
@@ -71,6 +71,12 @@ namespace Autodesk.TeldeVan.Excalibur
             // Lookups go through the mapper, not the table, so it must be rebuilt whenever the
             // table changes.
             m_CategoryMapper = CategoryMapperConverter.FromDataTable(m_RevitCategoryMappingsTable);
+            // A user copy that lacks one of the columns gives no mapper; the defaults serve instead.
+            if (m_CategoryMapper == null)
+            {
+                m_RevitCategoryMappingsTable = m_DefaultRevitCategoryMappingsTable.Copy();
+                m_CategoryMapper = CategoryMapperConverter.FromDataTable(m_RevitCategoryMappingsTable);
+            }
         }
 
         public DataTable DefaultDataTable { get { return m_DefaultRevitCategoryMappingsTable; } }

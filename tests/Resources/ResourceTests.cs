@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Data;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Autodesk.TeldeVan.Excalibur.Resources;
@@ -71,6 +72,20 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.PluginResources
       // Every category named is one the host category list offers.
       Assert.All(table.Rows.Cast<DataRow>(), row =>
         Assert.Contains((string)row[CategoryManager.CATEGORY_COLUMN_NAME], BuiltInCategoryMapper.Instance.RevitCategories));
+
+      // A user mapping file without the category column gives way to the shipped mappings.
+      string userFile = Path.Combine(AppDataUtil.Instance.GetOrCreateProductAppDataDirectory(), "revitCategoryMappings.csv");
+      string kept = File.Exists(userFile) ? File.ReadAllText(userFile) : null;
+      try
+      {
+        File.WriteAllLines(userFile, new[] { "IFC Element,IFC Type,Instance", "Wall,,," });
+        var manager = (CategoryManager)Activator.CreateInstance(typeof(CategoryManager), true);
+        Assert.Equal("Walls", manager.GetMapping("Wall", "", ""));
+      }
+      finally
+      {
+        if (kept == null) File.Delete(userFile); else File.WriteAllText(userFile, kept);
+      }
     }
   }
 }
