@@ -30,8 +30,9 @@ namespace Autodesk.TeldeVan.Excalibur
 			}
 			set
 			{
+				object oldValue = ((IList)m_CoordinationModels)[index];
 				((IList)m_CoordinationModels)[index] = value;
-				NotifyCollectionChangedEventArgs e =  new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, value);
+				NotifyCollectionChangedEventArgs e =  new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, value, oldValue, index);
 				OnCollectionChanged(e);
 			}
 		}
