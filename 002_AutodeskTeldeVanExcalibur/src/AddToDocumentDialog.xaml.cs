@@ -199,7 +199,7 @@ namespace Autodesk.TeldeVan.Excalibur
     {
       m_RootTreeItems = new Dictionary<IRenderGraph, MyRenderGraphNodeTreeItem>();
       List<TreeItem> roots = new List<TreeItem>();
-      UITheme theme = UITheme.Dark;
+      UITheme theme = UIThemeManager.CurrentTheme;
       foreach (IRenderGraph renderGraph in renderGraphs)
       {
         if (renderGraph is RcmrRenderGraph)

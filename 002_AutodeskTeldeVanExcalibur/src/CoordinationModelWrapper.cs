@@ -15,14 +15,14 @@ namespace Autodesk.TeldeVan.Excalibur
 
     public CoordinationModelWrapper(CoordinationModel coordinationModel, LoadedEnum loaded)
     {
-      Autodesk.Revit.UI.UITheme theme = Autodesk.Revit.UI.UITheme.Light;
+      Autodesk.Revit.UI.UITheme theme = Autodesk.Revit.UI.UIThemeManager.CurrentTheme;
 
       // Read before FilePath is first assigned, so OriginalFilePath keeps the path the model
       // arrived with even after the row is relocated.
       m_OriginalFilePath = coordinationModel.FilePath;
       m_CoordinationModel = coordinationModel.Clone();
 
-      // The theme is fixed to Light here, whatever theme the application is using.
+      // The icons follow the theme the application is using.
       IIconProvider iconProvider = IconProviderManager.Instance.GetIconProvider(theme, IconSizeEnum.IconSize_16);
       // The warning icon and not-found tooltip are set whether or not the file exists. Only the
       // text and button visibilities below depend on the file being present.

@@ -6,14 +6,14 @@ namespace Autodesk.TeldeVan.Excalibur
 	public class Matrix4d
 	{
     /// <summary>
-    /// r must be 0 to 3; the components land at r, r+4, r+8 and r+12.
+    /// r must be 0 to 3; the components land at 4r to 4r+3.
     /// </summary>
     public void setRow(int r, Vector4d vector4d)
     {
-      m_values[r    ] = vector4d.X;
-      m_values[r + 4] = vector4d.Y;
-      m_values[r + 8] = vector4d.Z;
-      m_values[r + 12] = vector4d.W;
+      m_values[4 * r    ] = vector4d.X;
+      m_values[4 * r + 1] = vector4d.Y;
+      m_values[4 * r + 2] = vector4d.Z;
+      m_values[4 * r + 3] = vector4d.W;
     }
 
     // Values of the matrix row major.

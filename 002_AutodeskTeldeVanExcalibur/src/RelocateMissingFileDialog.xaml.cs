@@ -70,12 +70,12 @@ namespace Autodesk.TeldeVan.Excalibur
 
     void browseButton_Click(object sender, RoutedEventArgs e)
     {
-      string missingFileExtension = Path.GetExtension(MissingFile);
+      string missingFileExtension = Path.GetExtension(MissingFile).ToLowerInvariant();
 
       string filter;
 
-      // Matches on a substring of the extension. Anything that matches neither "prf" nor "pxf",
-      // including no extension at all, falls through to the RCMR filter.
+      // Matches on a substring of the lower-cased extension. Anything that matches neither "prf"
+      // nor "pxf", including no extension at all, falls through to the RCMR filter.
       if (missingFileExtension.Contains("prf"))
       {
         filter = FileDialogFilters.PRF_Filter;
@@ -97,7 +97,7 @@ namespace Autodesk.TeldeVan.Excalibur
       {
         try
         {
-          if (new FileInfo(m_InitialDirectory).Exists)
+          if (new DirectoryInfo(m_InitialDirectory).Exists)
           {
             fileDialog.InitialDirectory = m_InitialDirectory;
           }

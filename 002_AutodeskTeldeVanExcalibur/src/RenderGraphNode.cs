@@ -175,7 +175,8 @@ namespace Autodesk.TeldeVan.Excalibur
         // Raises on this node, then walks up so the root's subscribers hear every change in the
         // tree.
         OnNodeVisibilityChanged(args);
-        PropergateNodeVisibilityChange(args);
+        if (m_Parent != null)
+          m_Parent.PropergateNodeVisibilityChange(args);
       }
     }
 
