@@ -76,7 +76,7 @@ namespace Autodesk.TeldeVan.Excalibur.Licensing
         /// <summary>
         /// Callback shape for Post; the state argument is always null and ignored.
         /// </summary>
-        internal void restartHeatbeatTimer(object A_0)
+        internal void restartHeatbeatTimer(object state)
         {
             Native.RestartHeatbeatTimer();
             GC.KeepAlive(this);
