@@ -250,7 +250,7 @@ namespace Autodesk.TeldeVan.Excalibur
         /// </summary>
         private void OnModuleSecurity_LicenseChanged(object sender, LicenseChangedEventArgs e)
         {
-            (m_LicenseChangedEventHandler as LicenseChangedEventHandler).Event = e;
+            m_LicenseChangedEventHandler.Event = e;
             m_LicenseChangedEvent.Raise();
         }
 
@@ -1824,19 +1824,19 @@ namespace Autodesk.TeldeVan.Excalibur
         private void setupReturnLicenceButton(RibbonPanel panel)
         {
             String AssemblyLocation = Assembly.GetExecutingAssembly().Location;
-            var getLicenceButtonData = new PushButtonData("ReturnLicence", Localization.ReCapMeshRevitApp_RibbonButton_ReturnLicense, AssemblyLocation, "Autodesk.TeldeVan.Excalibur.ReturnLicenceCommand");
+            var returnLicenceButtonData = new PushButtonData("ReturnLicence", Localization.ReCapMeshRevitApp_RibbonButton_ReturnLicense, AssemblyLocation, "Autodesk.TeldeVan.Excalibur.ReturnLicenceCommand");
 
-            PushButton getLicenceButton = panel.AddItem(getLicenceButtonData) as PushButton;
-            getLicenceButton.AvailabilityClassName = "Autodesk.TeldeVan.Excalibur.ReturnLicenceCommand";
-            getLicenceButton.ToolTip = Localization.ReCapMeshRevitApp_RibbonButton_ReturnLicense_Tooltip;
+            PushButton returnLicenceButton = panel.AddItem(returnLicenceButtonData) as PushButton;
+            returnLicenceButton.AvailabilityClassName = "Autodesk.TeldeVan.Excalibur.ReturnLicenceCommand";
+            returnLicenceButton.ToolTip = Localization.ReCapMeshRevitApp_RibbonButton_ReturnLicense_Tooltip;
 
-            ContextualHelp contextGetLicense = new ContextualHelp(ContextualHelpType.Url, RECAP_CONTEXTUAL_HELP_RETURN_LICENSE_URL);
-            getLicenceButton.SetContextualHelp(contextGetLicense);
+            ContextualHelp contextReturnLicense = new ContextualHelp(ContextualHelpType.Url, RECAP_CONTEXTUAL_HELP_RETURN_LICENSE_URL);
+            returnLicenceButton.SetContextualHelp(contextReturnLicense);
 
             //By default button is hidden 
-            getLicenceButton.Visible = false;
+            returnLicenceButton.Visible = false;
 
-            m_ReturnLicenceButton = getLicenceButton;
+            m_ReturnLicenceButton = returnLicenceButton;
         }
 
         private void setupToggleDockingPanelVisibilityButton(RibbonPanel panel)
