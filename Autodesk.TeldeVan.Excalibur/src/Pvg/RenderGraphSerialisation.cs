@@ -207,7 +207,7 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
                 {
                     // Deserialised into the GeometryBucketCollection class
                     //
-                    Autodesk.Revit.DB.XYZ sceneOffset = geometryBucketCollection.SceneOffset * 3.2808398950131234744172349427264;
+                    Autodesk.Revit.DB.XYZ sceneOffset = geometryBucketCollection.SceneOffset * ReCapMeshDirectContext3DServer.METRES_TO_FEET;
 
                     renderGraph.SceneOffset = sceneOffset;
                     bRetValue = serialiseRenderGraph(renderGraph.SceneRoot, renderGraph.VertexBufferBlocks);
@@ -372,7 +372,7 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
 
                 // The total descendant count is read only to advance the stream; the recursion
                 // reads each group's own child count.
-                UInt64 nCountOfDecendants = m_BinaryReader.ReadUInt64();
+                UInt64 nCountOfDescendants = m_BinaryReader.ReadUInt64();
                 // Reset here so IndicesCount covers only the geometry metadata of this load.
                 m_IndicesCount = 0;
 
@@ -516,16 +516,14 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
             // Strings are an Int32 byte count followed by that many bytes.
             Int32 nCharacterBytes = m_BinaryReader.ReadInt32();
             byte[] betString = readBytes(nCharacterBytes);
-            String strValue = Encoding.ASCII.GetString(betString);
-            return strValue;
+            return Encoding.ASCII.GetString(betString);
         }
 
         private String readUTF8String()
         {
             Int32 nCharacterBytes = m_BinaryReader.ReadInt32();
             byte[] betString = readBytes(nCharacterBytes);
-            String strValue = Encoding.UTF8.GetString(betString);
-            return strValue;
+            return Encoding.UTF8.GetString(betString);
         }
 
         private Guid readGuid()
@@ -536,8 +534,7 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
             Int16   nData3 = m_BinaryReader.ReadInt16();
             byte[]  betData4 = m_BinaryReader.ReadBytes(8);
 
-            Guid    guid = new Guid(nData1, nData2, nData3, betData4);
-            return guid;
+            return new Guid(nData1, nData2, nData3, betData4);
         }
 
         private bool serialiseMetaDataTable(MetaDataTable metaDataTable)
@@ -779,18 +776,17 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
                 //
                 UInt64  numVertices                 = m_BinaryReader.ReadUInt64();
                 UInt64  numNormals                  = m_BinaryReader.ReadUInt64();
-                UInt64  numVertexColours            = m_BinaryReader.ReadUInt64();
+                UInt64  numUvPairs                  = m_BinaryReader.ReadUInt64();
                 UInt64  numVertexIndices            = m_BinaryReader.ReadUInt64();
                 UInt64  numNormalIndices            = m_BinaryReader.ReadUInt64();
-                UInt64  numVertexColourIndices      = m_BinaryReader.ReadUInt64();
+                UInt64  numUvIndices                = m_BinaryReader.ReadUInt64();
 
 
                 // Extract the vertices if the wrapper has supplied a destination (i.e. not null)
                 //
                 if (geometryBucket != null)
                 {
-                    byte[] vertexArray = readBytes((int)(numVertices * sizeof(Single) * 3));
-                    geometryBucket.Vertices = vertexArray;
+                    geometryBucket.Vertices = readBytes((int)(numVertices * sizeof(Single) * 3));
                 }
                 else
                 {
@@ -804,9 +800,7 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
                 //
                 if (geometryBucket != null)
                 {
-                    byte[] normalArray = readBytes((int)(numNormals * sizeof(Single) * 3));
-
-                    geometryBucket.Normals = normalArray;
+                    geometryBucket.Normals = readBytes((int)(numNormals * sizeof(Single) * 3));
                 }
                 else
                 {
@@ -815,15 +809,14 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
 
                 // Skip the uv coordinates...
                 //
-                m_BinaryReader.BaseStream.Position += (long)numVertexColours * sizeof(Single) * 2;
+                m_BinaryReader.BaseStream.Position += (long)numUvPairs * sizeof(Single) * 2;
 
                 // Extract the vertex indices if the wrapper has supplied a destination (i.e. not null)
                 //
                 if (geometryBucket != null)
                 {
                     // Indices are kept as raw bytes, four per UInt32 index.
-                    byte[] vertexIndices = readBytes((int)(numVertexIndices * sizeof(UInt32)));
-                    geometryBucket.VertexIndices = vertexIndices;
+                    geometryBucket.VertexIndices = readBytes((int)(numVertexIndices * sizeof(UInt32)));
                 }
                 else
                 {
@@ -835,8 +828,7 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
                 //
                 if (geometryBucket != null)
                 {
-                    byte[] normalIndices = readBytes((int)(numNormalIndices * sizeof(UInt32)));
-                    geometryBucket.NormalIndices = normalIndices;
+                    geometryBucket.NormalIndices = readBytes((int)(numNormalIndices * sizeof(UInt32)));
                 }
                 else
                 {
@@ -845,7 +837,7 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
 
                 // Skip the uv index array...
                 //
-                m_BinaryReader.BaseStream.Position += (long)numVertexColourIndices * sizeof(UInt32);
+                m_BinaryReader.BaseStream.Position += (long)numUvIndices * sizeof(UInt32);
 	        }
 	        catch (System.Exception)
 	        {
@@ -872,8 +864,7 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
                     return false;
                 }
 
-                String strName = readUTF8String();
-                renderGraphNode.Name = strName;
+                renderGraphNode.Name = readUTF8String();
 
                 // Read only to keep the stream aligned; it is not stored.
                 bool bPlaceholder = m_BinaryReader.ReadBoolean();
@@ -892,7 +883,7 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
             return bRetValue;
         }
 
-        private bool serialiseRenderGraphGroupNode(RenderGraphNode renderGraphNode, List<IVertexBufferBlock> vertexBufferBlock)
+        private bool serialiseRenderGraphGroupNode(RenderGraphNode renderGraphNode, List<IVertexBufferBlock> vertexBufferBlocks)
         {
             // Reads a group node's own fields, then its children. Each child is preceded by an
             // Int32 node type.
@@ -918,13 +909,13 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
                     return false;
                 }
 
-                UInt64 countOfDecendants = m_BinaryReader.ReadUInt64();
+                UInt64 countOfChildren = m_BinaryReader.ReadUInt64();
                 
-                for (int decendantNo = 0; decendantNo < (int)countOfDecendants; ++decendantNo)
+                for (int childNo = 0; childNo < (int)countOfChildren; ++childNo)
 		        {
                     // The child is attached before its contents are read, so a failure leaves a
                     // partially filled child in the tree.
-                    RenderGraphNode childNode = new PvgRenderGraphNode(renderGraphNode, vertexBufferBlock);
+                    RenderGraphNode childNode = new PvgRenderGraphNode(renderGraphNode, vertexBufferBlocks);
                     renderGraphNode.Children.Add(childNode);
 			
                     NodeTypeEnum   renderGraphNodeType = (NodeTypeEnum)m_BinaryReader.ReadInt32();
@@ -933,7 +924,7 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
 			        // m_SerialisationError.
 			        if (renderGraphNodeType == NodeTypeEnum.GroupNode)
 			        {
-                        if (!serialiseRenderGraphGroupNode(childNode, vertexBufferBlock))
+                        if (!serialiseRenderGraphGroupNode(childNode, vertexBufferBlocks))
                         {
                             // M_SerialisationError has been set already...
                             //
@@ -1004,9 +995,7 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
 
                 if (m_BinaryReader.ReadBoolean())
                 {
-                    float thickness = m_BinaryReader.ReadSingle();
-
-                    renderGraphNode.LineThickness = thickness;
+                    renderGraphNode.LineThickness = m_BinaryReader.ReadSingle();
                 }
 	        }
 	        catch (System.Exception)
@@ -1054,7 +1043,7 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
             return true;
         }
 
-        private bool serialiseGeometryModel(RenderGraphNode renderGraphNodel)
+        private bool serialiseGeometryModel(RenderGraphNode renderGraphNode)
         {
             try 
 	        {	        
@@ -1070,7 +1059,7 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
                 UInt64 placeholder = m_BinaryReader.ReadUInt64();
                 if (placeholder != 0)
                 {
-                    if (!serialiseGeometryCollection(renderGraphNodel))
+                    if (!serialiseGeometryCollection(renderGraphNode))
                     {
                         // M_SerialisationError has been set already...
                         //
@@ -1087,7 +1076,7 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
             return true;
         }
         
-        private bool serialiseGeometryCollection(RenderGraphNode renderGraphNodel)
+        private bool serialiseGeometryCollection(RenderGraphNode renderGraphNode)
         {
             try 
 	        {	        
@@ -1104,7 +1093,7 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
 
                 for (UInt64 i = 0; i < countOfGeometrySets; ++i)
                 {
-                    if (!serialiseGeometrySet(renderGraphNodel))
+                    if (!serialiseGeometrySet(renderGraphNode))
                     {
                         // M_SerialisationError has been set already...
                         //
@@ -1288,8 +1277,8 @@ namespace Autodesk.TeldeVan.Excalibur.Pvg
 
                 // Serialise a set of array names...
                 //
-                UInt64 geometryMetaDataNames = m_BinaryReader.ReadUInt64();
-                for (UInt64 nameNo=0; nameNo < geometryMetaDataNames; ++nameNo)
+                UInt64 arrayNameCount = m_BinaryReader.ReadUInt64();
+                for (UInt64 nameNo=0; nameNo < arrayNameCount; ++nameNo)
                 {
                     readASCIIString();
                 }

@@ -228,9 +228,7 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
             // throw EndOfStreamException.
             int unicodeLength = reader.ReadInt32();
             Byte[] unicodeBytes = readBlock(reader, unicodeLength, 1);
-            string unicodeString= System.Text.UnicodeEncoding.Unicode.GetString(unicodeBytes);
-
-            return unicodeString;
+            return System.Text.UnicodeEncoding.Unicode.GetString(unicodeBytes);
         }
 
         /// <summary>
@@ -389,17 +387,13 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
         private RcmrBuildingElementNode buildBuildingElementNode_Tile(string fileVersion, XElement buildingElement, RcmrHierarchyElementNode hierarchyElementNode)
         {
             XAttribute idAttr = buildingElement.Attribute(strIdAttribute);
-            RcmrBuildingElementNode buildingElementNode = new RcmrBuildingElementNode_Tile(hierarchyElementNode, idAttr.Value, fileVersion, this);
-
-            return buildingElementNode;
+            return new RcmrBuildingElementNode_Tile(hierarchyElementNode, idAttr.Value, fileVersion, this);
         }
 
         private RcmrBuildingElementNode buildBuildingElementNode_None(string fileVersion, XElement buildingElement, RcmrHierarchyElementNode hierarchyElementNode)
         {
             XAttribute idAttr = buildingElement.Attribute(strIdAttribute);
-            RcmrBuildingElementNode buildingElementNode = new RcmrBuildingElementNode_None(hierarchyElementNode, idAttr.Value, fileVersion, this);
-
-            return buildingElementNode;
+            return new RcmrBuildingElementNode_None(hierarchyElementNode, idAttr.Value, fileVersion, this);
         }
 
         private RcmrBuildingElementNode buildBuildingElementNode_Revit(string fileVersion, XElement buildingElement, RcmrHierarchyElementNode hierarchyElementNode)
@@ -444,13 +438,13 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
             return buildingElementNode;
         }
 
-        private void buildBuildingElements(string schemaName, string fileVersion, XElement buildinElements, RcmrHierarchyElementNode hierarchyElementNode)
+        private void buildBuildingElements(string schemaName, string fileVersion, XElement buildingElements, RcmrHierarchyElementNode hierarchyElementNode)
         {
-            if(buildinElements == null)
+            if(buildingElements == null)
             {
                 return;
             }
-            foreach (XElement buildingElement in buildinElements.Elements(strBuildingElement))
+            foreach (XElement buildingElement in buildingElements.Elements(strBuildingElement))
             {
                 XAttribute visible = buildingElement.Attribute(strVisibleAttribute);
                 // Only elements whose Visible attribute is exactly "True" are built. All others
@@ -478,10 +472,10 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
                     XAttribute name = buildingElement.Attribute(strNameAttribute);
                     buildingElementNode.Name = name.Value;
 
-                    XAttribute str_Colour = buildingElement.Attribute(strColourAttribute);
-                    if (str_Colour != null)
+                    XAttribute colourAttr = buildingElement.Attribute(strColourAttribute);
+                    if (colourAttr != null)
                     {
-                        buildingElementNode.SurfaceColor = getColorFromXMLString(str_Colour.Value);
+                        buildingElementNode.SurfaceColor = getColorFromXMLString(colourAttr.Value);
                     }
 
                     hierarchyElementNode.Children.Add(buildingElementNode);
@@ -489,13 +483,13 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
             }
         }
 
-        private void buildTileBuildingElements(string fileVersion, XElement buildinElements, RcmrHierarchyElementNode hierarchyElementNode)
+        private void buildTileBuildingElements(string fileVersion, XElement buildingElements, RcmrHierarchyElementNode hierarchyElementNode)
         {
-            if (buildinElements == null)
+            if (buildingElements == null)
             {
                 return;
             }
-            foreach (XElement buildingElement in buildinElements.Elements(strBuildingElement))
+            foreach (XElement buildingElement in buildingElements.Elements(strBuildingElement))
             {
                 XAttribute visible = buildingElement.Attribute(strVisibleAttribute);
                 if (visible != null && visible.Value == "True")
@@ -509,10 +503,10 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
                     XAttribute name = buildingElement.Attribute(strNameAttribute);
                     buildingElementNode.Name = name.Value;
 
-                    XAttribute str_Colour = buildingElement.Attribute(strColourAttribute);
-                    if (str_Colour != null)
+                    XAttribute colourAttr = buildingElement.Attribute(strColourAttribute);
+                    if (colourAttr != null)
                     {
-                        buildingElementNode.SurfaceColor = getColorFromXMLString(str_Colour.Value);
+                        buildingElementNode.SurfaceColor = getColorFromXMLString(colourAttr.Value);
                     }
 
                     hierarchyElementNode.Children.Add(buildingElementNode);
@@ -527,8 +521,7 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
             RcmrRenderGraphNodeTypeEnum type)
         {
             XAttribute idAttr = hierarchyElement.Attribute(strIdAttribute);
-            RcmrHierarchyElementNode hierarchyElementNode = new RcmrHierarchyElementNode_Tile(parent, idAttr.Value, fileVersion, this, type);
-            return hierarchyElementNode;
+            return new RcmrHierarchyElementNode_Tile(parent, idAttr.Value, fileVersion, this, type);
         }
 
         private RcmrHierarchyElementNode buildHierarchyElementNode_IFC(string fileVersion, XElement hierarchyElement, RenderGraphNode parent, RcmrRenderGraphNodeTypeEnum type)
@@ -552,15 +545,13 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
         private RcmrHierarchyElementNode buildHierarchyElementNode_Revit(string fileVersion, XElement hierarchyElement, RenderGraphNode parent, RcmrRenderGraphNodeTypeEnum type)
         {
             XAttribute idAttr = hierarchyElement.Attribute(strIdAttribute);
-            RcmrHierarchyElementNode hierarchyElementNode = new RcmrHierarchyElementNode_Revit(parent, idAttr.Value, fileVersion, this, type);
-            return hierarchyElementNode;
+            return new RcmrHierarchyElementNode_Revit(parent, idAttr.Value, fileVersion, this, type);
         }
 
         private RcmrHierarchyElementNode buildHierarchyElementNode_None(string fileVersion, XElement hierarchyElement, RenderGraphNode parent, RcmrRenderGraphNodeTypeEnum type)
         {
             XAttribute idAttr = hierarchyElement.Attribute(strIdAttribute);
-            RcmrHierarchyElementNode hierarchyElementNode = new RcmrHierarchyElementNode_None(parent, idAttr.Value, fileVersion, this, type);
-            return hierarchyElementNode;
+            return new RcmrHierarchyElementNode_None(parent, idAttr.Value, fileVersion, this, type);
         }
 
         private RcmrHierarchyElementNode buildHierarchyElementNode(
@@ -924,7 +915,7 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
            
                 // Visibility is settled only after the index table is loaded, once the whole tree
                 // exists.
-                intialiseVisibility(renderGraph.SceneRoot);
+                initialiseVisibility(renderGraph.SceneRoot);
             }
             catch (Exception)
             {
@@ -935,7 +926,7 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
             return deserialised;
         }
 
-        private void intialiseVisibility(RenderGraphNode node)
+        private void initialiseVisibility(RenderGraphNode node)
         {
             // Leaves with no vertices and no children are hidden.
             if(node.VertexCount == 0 && node.Children.Count == 0)
@@ -946,7 +937,7 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
 
             foreach (RenderGraphNode childNode in node.Children)
             {
-                intialiseVisibility(childNode);
+                initialiseVisibility(childNode);
             }
         }
 
@@ -969,8 +960,8 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
 
             // Vertices are split into blocks of at most 65535. For example, 140000 vertices give
             // two full blocks plus one block of 8930.
-            long numBuffers = (long)verticesParsed / 65535;
-            long lastBufferVertexCount = (long)verticesParsed % 65535;
+            long numBuffers = (long)verticesParsed / VertexBufferBlock.SPLIT_SIZE;
+            long lastBufferVertexCount = (long)verticesParsed % VertexBufferBlock.SPLIT_SIZE;
             if (lastBufferVertexCount > 0)
             {
                 numBuffers++;
@@ -980,7 +971,7 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
 
             for (int currentBufferIndex = 0; currentBufferIndex < numBuffers; currentBufferIndex++)
             {
-                long bufferVertexCount = lastBufferVertexCount > 0 && currentBufferIndex == numBuffers - 1 ? lastBufferVertexCount : 65535;
+                long bufferVertexCount = lastBufferVertexCount > 0 && currentBufferIndex == numBuffers - 1 ? lastBufferVertexCount : VertexBufferBlock.SPLIT_SIZE;
                 long bytesPerVertex = sizeof(float) * 3 * 2;
                 long verticesByteSize = bufferVertexCount * bytesPerVertex;
 
@@ -989,7 +980,7 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
                 VertexBufferBlockPositionNormal vertexBufferBlock;
                 // Full blocks share one index buffer provider. Only the shorter last block gets a
                 // provider sized to its own count.
-                if (bufferVertexCount == 65535)
+                if (bufferVertexCount == VertexBufferBlock.SPLIT_SIZE)
                 {
                     vertexBufferBlock = new VertexBufferBlockPositionNormal(bufferVertexCount, null, SharedIndexBufferProvider.Instance);
                 }
@@ -1022,8 +1013,8 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
                 return false;
             }
 
-            long numBuffers = (long)verticesParsed / 65535;
-            long lastBufferVertexCount = (long)verticesParsed % 65535;
+            long numBuffers = (long)verticesParsed / VertexBufferBlock.SPLIT_SIZE;
+            long lastBufferVertexCount = (long)verticesParsed % VertexBufferBlock.SPLIT_SIZE;
             if (lastBufferVertexCount > 0)
             {
                 numBuffers++;
@@ -1034,14 +1025,14 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
             for (int currentBufferIndex = 0; currentBufferIndex < numBuffers; currentBufferIndex++)
             {
                 long bufferVertexCount = lastBufferVertexCount > 0 && currentBufferIndex == numBuffers - 1 ?
-                    lastBufferVertexCount : 65535;
+                    lastBufferVertexCount : VertexBufferBlock.SPLIT_SIZE;
                 long bytesPerVertex = sizeof(float) * 3;
                 long verticesByteSize = bufferVertexCount * bytesPerVertex;
 
                 byte[] verticesData = reader.ReadBytes((int)verticesByteSize);
 
                 VertexBufferBlockPosition vertexBufferBlock;
-                if (bufferVertexCount == 65535)
+                if (bufferVertexCount == VertexBufferBlock.SPLIT_SIZE)
                 {
                     vertexBufferBlock = new VertexBufferBlockPosition(bufferVertexCount, null, SharedIndexBufferProvider.Instance);
                 }
@@ -1207,8 +1198,8 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
                 }
 
                 vertexFormatBits = (VertexFormatBits)reader.ReadUInt32();
-                long numVertexBytes = (long)reader.ReadUInt64();
-                verticesBytes = readBlock(reader, numVertexBytes, VERTEX_SIZE_IN_FLOATS * FLOAT_SIZE);
+                long numVertices = (long)reader.ReadUInt64();
+                verticesBytes = readBlock(reader, numVertices, VERTEX_SIZE_IN_FLOATS * FLOAT_SIZE);
 
                 // Counts.
                 UInt32 functionSerialiseVersionCounts = 0;
@@ -1277,7 +1268,7 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
 
                         long byteIndex = count * GUID_SIZE;
 
-                        Buffer.BlockCopy(nodeGuidBytes, (int)byteIndex, guidBytes, (int)0, 16);
+                        Buffer.BlockCopy(nodeGuidBytes, (int)byteIndex, guidBytes, 0, (int)GUID_SIZE);
                         nodeGuid = new Guid(guidBytes);
                     }
 
