@@ -150,13 +150,13 @@ namespace Autodesk.TeldeVan.Excalibur
                     {
                         positioningTransform = Transform.Identity;
 
-                        // cen is half the extent, not a point. With LowerBound (0,0,0) and
-                        // UpperBound (10,10,4), cen is (5,5,2), so the translation is sceneOffset
+                        // halfExtent is half the extent, not a point. With LowerBound (0,0,0) and
+                        // UpperBound (10,10,4), halfExtent is (5,5,2), so the translation is sceneOffset
                         // minus (5,5,2), which moves the box midpoint onto the internal origin. This case
                         // reads documentProperties directly, so it is reached only when properties
                         // exist.
-                        XYZ cen = (documentProperties.UpperBound - documentProperties.LowerBound) / 2.0;
-                        offsetTransform = Transform.CreateTranslation(sceneOffset - documentProperties.LowerBound - cen);
+                        XYZ halfExtent = (documentProperties.UpperBound - documentProperties.LowerBound) / 2.0;
+                        offsetTransform = Transform.CreateTranslation(sceneOffset - documentProperties.LowerBound - halfExtent);
                     }                    
                     break;
                 case PositioningEnum.OriginToInternalOrigin:
@@ -169,8 +169,7 @@ namespace Autodesk.TeldeVan.Excalibur
             }
             // The offset is applied to points first and the project-location transform second, so
             // the scene offset is expressed in shared coordinates before conversion.
-            Transform totalTransform = positioningTransform.Multiply(offsetTransform);
-            return totalTransform;
+            return positioningTransform.Multiply(offsetTransform);
         }
 
         OrientedBoundingBox getBoundingBox(Outline outline, Transform transform)
@@ -211,9 +210,8 @@ namespace Autodesk.TeldeVan.Excalibur
             // GetBoundingBox uses the full transform instead.
             Transform initialTransform = GetTransform(document);
             Outline outline = m_renderGraph.Outline;
-            OrientedBoundingBox orientedBoundingBox = getBoundingBox(outline, initialTransform);
 
-            return orientedBoundingBox;
+            return getBoundingBox(outline, initialTransform);
         }
 
         public void RenderScene(View view, DisplayStyle displayStyle)

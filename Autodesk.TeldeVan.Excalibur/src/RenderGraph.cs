@@ -13,7 +13,7 @@ namespace Autodesk.TeldeVan.Excalibur
     public event SceneVisibityChangedEventHandler SceneVisibityChanged;
 
     private MetaDataTable m_AttributeExtents = new MetaDataTable();
-    private PointfuseMetaData m_MetaDataTable = new PointfuseMetaData();
+    private PointfuseMetaData m_MetaData = new PointfuseMetaData();
 
     protected RenderGraph(string filePath)
     {
@@ -36,7 +36,7 @@ namespace Autodesk.TeldeVan.Excalibur
     {
       get
       {
-        return m_MetaDataTable;
+        return m_MetaData;
       }
     }
 

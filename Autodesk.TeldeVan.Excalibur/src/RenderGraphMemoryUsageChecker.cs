@@ -13,8 +13,7 @@ namespace Autodesk.TeldeVan.Excalibur
 
     public RenderGraphMemoryUsageChecker()
     {
-      ulong memory = MemoryUtil.Instance.AvailableMemory;
-      m_AvailableMemory = memory;
+      m_AvailableMemory = MemoryUtil.Instance.AvailableMemory;
     }
 
     public void limitMemoryUsage(List<IRenderGraph> renderGraphs)

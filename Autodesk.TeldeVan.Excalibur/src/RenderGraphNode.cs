@@ -18,7 +18,7 @@ namespace Autodesk.TeldeVan.Excalibur
 
     private string m_Name = string.Empty;
     protected Guid m_Id;
-    private List<RenderGraphNode> m_Childern = new List<RenderGraphNode>();
+    private List<RenderGraphNode> m_Children = new List<RenderGraphNode>();
     private List<RenderGraphGeometry> m_Geometry = new List<RenderGraphGeometry>();
     /// <summary>
     /// Null counts as visible when rendering, but the memory checker neither charges nor hides a
@@ -118,7 +118,7 @@ namespace Autodesk.TeldeVan.Excalibur
     {
       get
       {
-        return m_Childern;
+        return m_Children;
       }
     }
 
@@ -237,8 +237,7 @@ namespace Autodesk.TeldeVan.Excalibur
         // mesh shows its color without relying on lights.
         if (!(displayStyle == DisplayStyle.Shading || displayStyle == DisplayStyle.ShadingWithEdges))
         {
-          var emissiveColor = color;
-          effect.SetEmissiveColor(emissiveColor);
+          effect.SetEmissiveColor(color);
         }
       }
       return effect;
@@ -275,7 +274,7 @@ namespace Autodesk.TeldeVan.Excalibur
         for (long n = start; n <= end; ++n)
         {
           long startInBuffer = 0;
-          long numOnesInDrawCall = 0;
+          long numVerticesInDrawCall = 0;
           // Only the first block starts mid-buffer; later blocks start at 0.
           if (n == start)
             startInBuffer = offset - (n * VertexBufferBlock.SPLIT_SIZE);
@@ -284,11 +283,11 @@ namespace Autodesk.TeldeVan.Excalibur
 
           // The last block takes whatever remains; earlier blocks run to their end.
           if (n == end)
-            numOnesInDrawCall = numVertices - handledVertices;
+            numVerticesInDrawCall = numVertices - handledVertices;
           else
-            numOnesInDrawCall = VertexBufferBlock.SPLIT_SIZE - startInBuffer;
+            numVerticesInDrawCall = VertexBufferBlock.SPLIT_SIZE - startInBuffer;
 
-          handledVertices += numOnesInDrawCall;
+          handledVertices += numVerticesInDrawCall;
 
           // Block n must exist; a block's index is the global vertex index divided by SPLIT_SIZE.
           IVertexBufferBlock block = m_VertexBufferBlocks[(int)n];
@@ -296,7 +295,7 @@ namespace Autodesk.TeldeVan.Excalibur
 
           // The count is passed in triangles, so each piece should hold a multiple of 3 vertices.
           // Because index i maps to vertex i, the vertex offset serves as the index start.
-          block.FlushBuffers(effect, (int)startInBuffer, (int)(numOnesInDrawCall / 3));
+          block.FlushBuffers(effect, (int)startInBuffer, (int)(numVerticesInDrawCall / 3));
         }
       }
     }

@@ -18,7 +18,7 @@ namespace Autodesk.TeldeVan.Excalibur
     }
 
     private SharedIndexBufferProvider()
-      : base(0xFFFF)
+      : base(VertexBufferBlock.SPLIT_SIZE)
     {
     }
   }
