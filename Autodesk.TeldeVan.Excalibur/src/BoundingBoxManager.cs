@@ -29,17 +29,17 @@ namespace Autodesk.TeldeVan.Excalibur
             m_UpdaterId = new UpdaterId(application.ActiveAddInId, new System.Guid("C2E56A9B-E128-458E-8F9F-5992FCD74413"));
 
             // Register Failure Messages for modified, moved and deleted Bounding Boxes
-            m_DeleteFailurerId = new FailureDefinitionId(new System.Guid("3885DC91-5A3A-4A7E-BB8E-CB528C272CD1"));
-            FailureDefinition.CreateFailureDefinition(m_DeleteFailurerId, FailureSeverity.Error, Localization.BoundingBoxManager_DeleteFailureDefinition);
+            m_DeleteFailureId = new FailureDefinitionId(new System.Guid("3885DC91-5A3A-4A7E-BB8E-CB528C272CD1"));
+            FailureDefinition.CreateFailureDefinition(m_DeleteFailureId, FailureSeverity.Error, Localization.BoundingBoxManager_DeleteFailureDefinition);
 
-            m_CopyFailurerId = new FailureDefinitionId(new System.Guid("F1A056D4-8AF5-4F23-A9BD-A32AF5F5F4E6"));
-            FailureDefinition.CreateFailureDefinition(m_CopyFailurerId, FailureSeverity.Error, Localization.BoundingBoxManager_CopyFailureDefinition);
+            m_CopyFailureId = new FailureDefinitionId(new System.Guid("F1A056D4-8AF5-4F23-A9BD-A32AF5F5F4E6"));
+            FailureDefinition.CreateFailureDefinition(m_CopyFailureId, FailureSeverity.Error, Localization.BoundingBoxManager_CopyFailureDefinition);
 
-            m_TypeChangedFailurerId = new FailureDefinitionId(new System.Guid("E804A322-6797-4439-9B59-0E171DCCA7BD"));
-            FailureDefinition.CreateFailureDefinition(m_TypeChangedFailurerId, FailureSeverity.Error, Localization.BoundingBoxManager_TypeChangedFailurerDefinition);
+            m_TypeChangedFailureId = new FailureDefinitionId(new System.Guid("E804A322-6797-4439-9B59-0E171DCCA7BD"));
+            FailureDefinition.CreateFailureDefinition(m_TypeChangedFailureId, FailureSeverity.Error, Localization.BoundingBoxManager_TypeChangedFailurerDefinition);
 
-            m_NameChangedFailurerId = new FailureDefinitionId(new System.Guid("CE95BCF8-9BAC-4F9F-9CAD-18A14B14E129"));
-            FailureDefinition.CreateFailureDefinition(m_NameChangedFailurerId, FailureSeverity.Error, Localization.BoundingBoxManager_NameChangedFailurerDefinition);
+            m_NameChangedFailureId = new FailureDefinitionId(new System.Guid("CE95BCF8-9BAC-4F9F-9CAD-18A14B14E129"));
+            FailureDefinition.CreateFailureDefinition(m_NameChangedFailureId, FailureSeverity.Error, Localization.BoundingBoxManager_NameChangedFailurerDefinition);
 
             m_ElementIdsMarkedForDelete = new HashSet<ElementId>();
             m_ElementIdsMarkedForAddition = new HashSet<ElementId>();
@@ -318,9 +318,9 @@ namespace Autodesk.TeldeVan.Excalibur
             using (Transaction t = new Transaction(document, "SetUserTransform"))
             {
                 t.Start();
-                IList<GeometryObject> list =
+                IList<GeometryObject> instanceGeometry =
                     DirectShape.CreateGeometryInstance(document, filePath, userTransform);
-                boundingBox.SetShape(list);
+                boundingBox.SetShape(instanceGeometry);
                 t.Commit();
             }
         }
@@ -346,8 +346,7 @@ namespace Autodesk.TeldeVan.Excalibur
             catch (System.Exception e) { throw new FileFormatException(string.Format(Localization.BoundingBoxManager_FileFormatException_3, lineNumber.ToString(), e.Message)); }
             try { z = double.Parse(entries[2], System.Globalization.CultureInfo.InvariantCulture); }
             catch (System.Exception e) { throw new FileFormatException(string.Format(Localization.BoundingBoxManager_FileFormatException_4, lineNumber.ToString(), e.Message)); }
-            XYZ vector = new XYZ(x, y, z);
-            return vector;
+            return new XYZ(x, y, z);
         }
 
         internal void ImportBoundingBoxTransform(Document document, DirectShape boundingBox, string fileName)
@@ -640,7 +639,7 @@ namespace Autodesk.TeldeVan.Excalibur
                     // error.
                     if (!m_ElementIdsMarkedForDelete.Remove(elementId))
                     {
-                        FailureMessage failure = new FailureMessage(m_DeleteFailurerId);
+                        FailureMessage failure = new FailureMessage(m_DeleteFailureId);
                         failure.SetFailingElement(elementId);
                         document.PostFailure(failure);
                     }
@@ -657,7 +656,7 @@ namespace Autodesk.TeldeVan.Excalibur
                         // it is honoured only once.
                         if (!m_ElementIdsMarkedForAddition.Remove(elementId))
                         {
-                            FailureMessage failure = new FailureMessage(m_CopyFailurerId);
+                            FailureMessage failure = new FailureMessage(m_CopyFailureId);
                             failure.SetFailingElement(elementId);
                             document.PostFailure(failure);
                             document.Delete(elementId);
@@ -678,7 +677,7 @@ namespace Autodesk.TeldeVan.Excalibur
                         // transaction. The path set by UpdateBoundingBox is not reported.
                         if (data.IsChangeTriggered(elementId, Element.GetChangeTypeParameter(nameParam)) && !m_ElementIdsMarkedForUpdate.Contains(elementId))
                         {
-                            FailureMessage failure = new FailureMessage(m_NameChangedFailurerId);
+                            FailureMessage failure = new FailureMessage(m_NameChangedFailureId);
                             failure.SetFailingElement(elementId);
                             document.PostFailure(failure);
                         }
@@ -687,7 +686,7 @@ namespace Autodesk.TeldeVan.Excalibur
 
                         if (data.IsChangeTriggered(elementId, Element.GetChangeTypeParameter(typeParam)))
                         {
-                            FailureMessage failure = new FailureMessage(m_TypeChangedFailurerId);
+                            FailureMessage failure = new FailureMessage(m_TypeChangedFailureId);
                             failure.SetFailingElement(elementId);
                             document.PostFailure(failure);
                         }
@@ -802,10 +801,10 @@ namespace Autodesk.TeldeVan.Excalibur
         #region Member Variables
 
         private UpdaterId m_UpdaterId;
-        private FailureDefinitionId m_DeleteFailurerId;
-        private FailureDefinitionId m_CopyFailurerId;
-        private FailureDefinitionId m_TypeChangedFailurerId;
-        private FailureDefinitionId m_NameChangedFailurerId;
+        private FailureDefinitionId m_DeleteFailureId;
+        private FailureDefinitionId m_CopyFailureId;
+        private FailureDefinitionId m_TypeChangedFailureId;
+        private FailureDefinitionId m_NameChangedFailureId;
         private HashSet<ElementId> m_ElementIdsMarkedForDelete;
         private HashSet<ElementId> m_ElementIdsMarkedForAddition;
         private HashSet<ElementId> m_ElementIdsMarkedForUpdate;

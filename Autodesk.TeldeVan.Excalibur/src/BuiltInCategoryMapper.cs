@@ -141,10 +141,10 @@ namespace Autodesk.TeldeVan.Excalibur
         /// </summary>
         public string GetCategoryName(string builtInName)
         {
-            string catgeoryName;
-            if (!m_BuiltInCategoryNameMappings.TryGetValue(builtInName, out catgeoryName))
-                catgeoryName = GENERIC_MODELS;
-            return catgeoryName;
+            string categoryName;
+            if (!m_BuiltInCategoryNameMappings.TryGetValue(builtInName, out categoryName))
+                categoryName = GENERIC_MODELS;
+            return categoryName;
         }
 
         /// <summary>

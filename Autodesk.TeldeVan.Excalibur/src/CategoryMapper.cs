@@ -109,7 +109,7 @@ namespace Autodesk.TeldeVan.Excalibur
         /// Writes one row per element default, one per type default and one per instance entry.
         /// Cells not set stay DBNull, which FromDataTable reads back as blank.
         /// </summary>
-        public static System.Data.DataTable ToDataTable(CategoryMapper catergoryMapper)
+        public static System.Data.DataTable ToDataTable(CategoryMapper categoryMapper)
         {
             var dataTable = new System.Data.DataTable("Import Mappings");
 
@@ -118,7 +118,7 @@ namespace Autodesk.TeldeVan.Excalibur
             dataTable.Columns.Add(CategoryManager.INSTANCE_COLUMN_NAME);
             dataTable.Columns.Add(CategoryManager.CATEGORY_COLUMN_NAME);
 
-            foreach(var elementMapping in catergoryMapper)
+            foreach(var elementMapping in categoryMapper)
             {   
                 // Elements created through AddMapping start with Generic Models, so every element
                 // gets a row even when no element-only row was read.
@@ -171,7 +171,7 @@ namespace Autodesk.TeldeVan.Excalibur
                 return null;
             }
 
-            CategoryMapper catergoryMapper = new CategoryMapper();
+            CategoryMapper categoryMapper = new CategoryMapper();
             // go through the DataTable copying relevant data into the dictionary 
             foreach(System.Data.DataRow row in dataTable.Rows)
             {
@@ -182,10 +182,10 @@ namespace Autodesk.TeldeVan.Excalibur
                 var type = row[CategoryManager.TYPE_COLUMN_NAME].ToString();
                 var instance = row[CategoryManager.INSTANCE_COLUMN_NAME].ToString();
                 var revitCategory = row[CategoryManager.CATEGORY_COLUMN_NAME].ToString();
-                catergoryMapper.AddMapping(element, type, instance, revitCategory);
+                categoryMapper.AddMapping(element, type, instance, revitCategory);
             }
 
-            return catergoryMapper;
+            return categoryMapper;
         }
 
     }

@@ -60,17 +60,17 @@ namespace Autodesk.TeldeVan.Excalibur
         {  
             // Always writes commas. A value containing a comma would split into extra fields on
             // the next Load.
-            char seperator = COMMA;
+            char separator = COMMA;
             using(var writer = new StreamWriter(m_Stream))
             {
                 var fieldNames = dataTable.Columns.Cast<DataColumn>()
                     .Select(column => column.ColumnName);
-                writer.WriteLine(String.Join(seperator.ToString(), fieldNames));
+                writer.WriteLine(String.Join(separator.ToString(), fieldNames));
 
                 foreach (DataRow row in dataTable.Rows)
                 {
                     var fields = row.ItemArray.Select(field => field.ToString());
-                    writer.WriteLine(string.Join(seperator.ToString(), fields));
+                    writer.WriteLine(string.Join(separator.ToString(), fields));
                 }
 
                 writer.Flush();

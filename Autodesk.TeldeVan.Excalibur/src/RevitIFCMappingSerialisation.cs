@@ -65,8 +65,8 @@ namespace Autodesk.TeldeVan.Excalibur
                         continue;
                     }
 
-                    var seperators = new Char[] {'\t'};
-                    var fields = line.Split(seperators);
+                    var separators = new Char[] {'\t'};
+                    var fields = line.Split(separators);
                     // Blank lines split into one field and are skipped here, as are lines with
                     // fewer than three fields.
                     if(fields.Length >= 3)
