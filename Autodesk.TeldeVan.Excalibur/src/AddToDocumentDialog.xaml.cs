@@ -62,9 +62,9 @@ namespace Autodesk.TeldeVan.Excalibur
         }
         // Recursion runs whether or not this item was taken, so checked descendants of unchecked
         // parents are still found. The cast holds because createTreeItem builds only this type.
-        foreach (MyRenderGraphNodeTreeItem node in Children)
+        foreach (MyRenderGraphNodeTreeItem child in Children)
         {
-          node.GetSelectedTreeItems(selectedTreeItems);
+          child.GetSelectedTreeItems(selectedTreeItems);
         }
       }
 

@@ -100,16 +100,16 @@ namespace Autodesk.TeldeVan.Excalibur
                     return null;
                 }
 
-                Level lev = null;
-                foreach (Level tmplev in m_Levels)
+                Level matchingLevel = null;
+                foreach (Level level in m_Levels)
                 {
-                    if (selectedLevel.Equals(tmplev.Name))
+                    if (selectedLevel.Equals(level.Name))
                     {
-                        lev = tmplev;
+                        matchingLevel = level;
                         break;
                     }
                 }
-                return lev;
+                return matchingLevel;
             }
         }
 

@@ -206,24 +206,24 @@ namespace Autodesk.TeldeVan.Excalibur
             relocateFile(wrapper);
         }
 
-        private void relocateFile(CoordinationModelWrapper coordinationModel)
+        private void relocateFile(CoordinationModelWrapper wrapper)
         {
-            if (coordinationModel == null)
+            if (wrapper == null)
             {
                 return;
             }
 
-            string filePath = coordinationModel.FilePath;
+            string filePath = wrapper.FilePath;
             var fi = new FileInfo(filePath);
 
-            var fileMover = new RelocateMissingFileDialog();
-            fileMover.MissingFile = filePath;
+            var relocateDialog = new RelocateMissingFileDialog();
+            relocateDialog.MissingFile = filePath;
             var window = Window.GetWindow(this);
             if (window != null)
             {
-                fileMover.Owner = window;
+                relocateDialog.Owner = window;
             }
-            fileMover.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            relocateDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
             // Determine likely starting paths
             if (!(m_Document.IsModelInCloud))
@@ -233,15 +233,15 @@ namespace Autodesk.TeldeVan.Excalibur
                     var documentPath = m_Document.PathName;
                     if ((documentPath != null) && (documentPath.Length > 0))
                     {
-                        var di = new FileInfo(documentPath);
-                        var searchPath = di.DirectoryName;
+                        var documentFi = new FileInfo(documentPath);
+                        var searchPath = documentFi.DirectoryName;
                         var selectPath = searchPath;
 
                         // Determine a probable path where the file might be
                         // located by combining the revit model file's parent
                         // directory and converting the Rcmr's relative path
                         // separators to whatever the OS uses.
-                        var relativePath = coordinationModel.RelativePath;
+                        var relativePath = wrapper.RelativePath;
                         if (relativePath != null)
                         {
                             var fileName = fi.Name;
@@ -249,7 +249,7 @@ namespace Autodesk.TeldeVan.Excalibur
                             var probableFi = new FileInfo(probablePath);
                             if (probableFi.Exists)
                             {
-                                fileMover.RelocatedFile = probableFi.FullName;
+                                relocateDialog.RelocatedFile = probableFi.FullName;
                                 selectPath = probableFi.DirectoryName;
                             }
                         }
@@ -258,7 +258,7 @@ namespace Autodesk.TeldeVan.Excalibur
                         // still opens without hints.
                         if (selectPath != null)
                         {
-                            fileMover.InitialDirectory = selectPath;
+                            relocateDialog.InitialDirectory = selectPath;
                         }
                     }
                 }
@@ -271,18 +271,18 @@ namespace Autodesk.TeldeVan.Excalibur
                     // ignore
                 }
             }
-            var result = fileMover.ShowDialog();
+            var result = relocateDialog.ShowDialog();
             if (result.HasValue && result.Value)
             {
-                var relocatedFile = fileMover.RelocatedFile;
+                var relocatedFile = relocateDialog.RelocatedFile;
                 // A path that already belongs to another row is ignored, keeping each file listed
                 // once.
-                var relocatedCoordinationModel = m_CoordinationModelWrapperList.GetModel(relocatedFile);
-                if (relocatedCoordinationModel == null)
+                var existingWrapper = m_CoordinationModelWrapperList.GetModel(relocatedFile);
+                if (existingWrapper == null)
                 {
-                    coordinationModel.FilePath = relocatedFile;
-                    selectedItemTextBox.Text = coordinationModel.ModelName;
-                    reloadFromButton.IsEnabled = !coordinationModel.FileExists;
+                    wrapper.FilePath = relocatedFile;
+                    selectedItemTextBox.Text = wrapper.ModelName;
+                    reloadFromButton.IsEnabled = !wrapper.FileExists;
                 }
             }
         }

@@ -33,7 +33,7 @@ namespace Autodesk.TeldeVan.Excalibur
       tileIcon            = loadRecapBitmapImage(recapResourcePath, "Mesh_Tile" + fileSuffix);
       modelRootIcon       = loadRecapBitmapImage(recapResourcePath, "Classified_mesh_data" + fileSuffix);
       modelGroupIcon      = loadRecapBitmapImage(recapResourcePath, "Classification_Layer_Group" + fileSuffix); 
-      modeLayerIcon       = loadRecapBitmapImage(recapResourcePath, "Classification_Layer" + fileSuffix);
+      modelLayerIcon      = loadRecapBitmapImage(recapResourcePath, "Classification_Layer" + fileSuffix);
       warningIcon         = loadRecapBitmapImage(recapResourcePath, "Warning" + fileSuffix); 
       getLicenceIcon      = loadRecapBitmapImage(recapResourcePath, "Get_Return_License" + fileSuffix);
       // Get and return share one BitmapImage instance. There is no separate resource for returning
@@ -172,7 +172,7 @@ namespace Autodesk.TeldeVan.Excalibur
     {
       get
       {
-        return (modeLayerIcon);
+        return (modelLayerIcon);
       }
     }
     
@@ -239,7 +239,7 @@ namespace Autodesk.TeldeVan.Excalibur
     private BitmapImage tileIcon = null;
     private BitmapImage modelRootIcon = null;
     private BitmapImage modelGroupIcon = null;
-    private BitmapImage modeLayerIcon = null;
+    private BitmapImage modelLayerIcon = null;
     private BitmapImage warningIcon = null;
     private BitmapImage getLicenceIcon = null;
     private BitmapImage returnLicenceIcon = null;

@@ -48,21 +48,21 @@ namespace Autodesk.TeldeVan.Excalibur
 
       internal IconProviderManager_Theme(string resource_path)
       {
-        m_IconProviderManager[Autodesk.Revit.UI.UITheme.Dark] = new IconProviderManager_Size(resource_path + DARK_RESOURCE_SUB_PATH);
-        m_IconProviderManager[Autodesk.Revit.UI.UITheme.Light] = new IconProviderManager_Size(resource_path + LIGHT_RESOURCE_SUB_PATH);
+        m_SizeManagers[Autodesk.Revit.UI.UITheme.Dark] = new IconProviderManager_Size(resource_path + DARK_RESOURCE_SUB_PATH);
+        m_SizeManagers[Autodesk.Revit.UI.UITheme.Light] = new IconProviderManager_Size(resource_path + LIGHT_RESOURCE_SUB_PATH);
       }
 
       public IIconProvider GetIconProvider(Autodesk.Revit.UI.UITheme theme, IconSizeEnum iconSize)
       {
         IconProviderManager_Size mgr = null;
-        m_IconProviderManager.TryGetValue(theme, out mgr);
+        m_SizeManagers.TryGetValue(theme, out mgr);
         if (mgr != null) 
           return (mgr.GetIconProvider(iconSize));
 
         return (null);
       }
 
-      private Dictionary<Autodesk.Revit.UI.UITheme, IconProviderManager_Size> m_IconProviderManager = new Dictionary<Autodesk.Revit.UI.UITheme, IconProviderManager_Size>();
+      private Dictionary<Autodesk.Revit.UI.UITheme, IconProviderManager_Size> m_SizeManagers = new Dictionary<Autodesk.Revit.UI.UITheme, IconProviderManager_Size>();
     }
 
     #region public implementation 
@@ -93,14 +93,14 @@ namespace Autodesk.TeldeVan.Excalibur
     /// </summary>
     private IconProviderManager()
     {
-      m_IconProviderManager[IconScaleEnum.IconScale_400] = new IconProviderManager_Theme(RESOURCE_PATH + ICON_SCALE_400_RESOURCE_SUB_PATH);
+      m_ThemeManagers[IconScaleEnum.IconScale_400] = new IconProviderManager_Theme(RESOURCE_PATH + ICON_SCALE_400_RESOURCE_SUB_PATH);
     }
 
     private IIconProvider GetIconProvider(IconScaleEnum iconScale, Autodesk.Revit.UI.UITheme theme, IconSizeEnum iconSize)
     {
       IIconProvider iconProv = null;
       IconProviderManager_Theme mgr = null;
-      m_IconProviderManager.TryGetValue(iconScale, out mgr);
+      m_ThemeManagers.TryGetValue(iconScale, out mgr);
       if (mgr != null)
       {
         iconProv = mgr.GetIconProvider(theme, iconSize);
@@ -108,7 +108,7 @@ namespace Autodesk.TeldeVan.Excalibur
       return (iconProv);
     }
     
-    private Dictionary<IconScaleEnum, IconProviderManager_Theme> m_IconProviderManager = new Dictionary<IconScaleEnum, IconProviderManager_Theme>();
+    private Dictionary<IconScaleEnum, IconProviderManager_Theme> m_ThemeManagers = new Dictionary<IconScaleEnum, IconProviderManager_Theme>();
     #endregion
 	}
 }

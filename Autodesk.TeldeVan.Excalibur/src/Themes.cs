@@ -48,8 +48,7 @@ namespace Autodesk.TeldeVan.Excalibur
       Assembly thisAssembly = Assembly.GetExecutingAssembly();
       string name = thisAssembly.GetName().Name;
       // The "/Name;component/" form makes WPF resolve the XAML inside this assembly.
-      string UriLocation = "/" + name + ";component" + "/Themes" + "/";
-      return UriLocation;
+      return "/" + name + ";component" + "/Themes" + "/";
     }
 
     private ResourceDictionary loadTheme(string theme_url)
