@@ -409,13 +409,13 @@ namespace Autodesk.TeldeVan.Excalibur
             List<GeometryObject> geomObjList = new List<GeometryObject>();
 
             // make the axis vectors 2x to meet CS/WS box dimensions
-            XYZ xAxis = outline.XAXis * 2;
-            XYZ yAxis = outline.YAXis * 2;
-            XYZ zAxis = outline.ZAXis * 2;
+            XYZ xAxis = outline.XAxis * 2;
+            XYZ yAxis = outline.YAxis * 2;
+            XYZ zAxis = outline.ZAxis * 2;
 
             // pt0 is the corner with minimum offset along all three axes; pt0..pt3 form the bottom
             // face and pt4..pt7 lie above them along zAxis.
-            XYZ pt0 = outline.Centre - outline.XAXis - outline.YAXis - outline.ZAXis;
+            XYZ pt0 = outline.Centre - outline.XAxis - outline.YAxis - outline.ZAxis;
             XYZ pt1 = pt0 + xAxis;
             XYZ pt2 = pt0 + xAxis + yAxis;
             XYZ pt3 = pt0 + yAxis;

@@ -17,7 +17,7 @@ namespace Autodesk.TeldeVan.Excalibur
         /// <summary>
         /// There is no quoting, so a field cannot contain a tab or a comma.
         /// </summary>
-        public readonly char[] SEPERATORS = new char[] { TAB, COMMA };
+        public readonly char[] SEPARATORS = new char[] { TAB, COMMA };
         Stream m_Stream;
 
         public DataTableSerialisation(Stream stream)
@@ -32,7 +32,7 @@ namespace Autodesk.TeldeVan.Excalibur
             {
                 // Every header field becomes a column. An empty stream has no header line;
                 // ReadLine returns null and this throws.
-                var headerFields = reader.ReadLine().Split(SEPERATORS);
+                var headerFields = reader.ReadLine().Split(SEPARATORS);
                 foreach(var headerField in headerFields)
                 {
                     dataTable.Columns.Add(headerField);
@@ -40,7 +40,7 @@ namespace Autodesk.TeldeVan.Excalibur
 
                 while(!reader.EndOfStream)
                 {
-                    var fields = reader.ReadLine().Split(SEPERATORS);
+                    var fields = reader.ReadLine().Split(SEPARATORS);
                     var row = dataTable.NewRow();
 
                     // Each line needs at least as many fields as the header, or indexing throws.
@@ -86,10 +86,10 @@ namespace Autodesk.TeldeVan.Excalibur
         {
             using(var reader = new StreamReader(m_Stream))
             {
-                reader.ReadLine().Split(SEPERATORS);
+                reader.ReadLine().Split(SEPARATORS);
                 while(!reader.EndOfStream)
                 {
-                    var fields = reader.ReadLine().Split(SEPERATORS);
+                    var fields = reader.ReadLine().Split(SEPARATORS);
                     if(fields.Length >= 4) 
                     {
                         string element = fields[0]; 

@@ -22,7 +22,7 @@ namespace Autodesk.TeldeVan.Excalibur
       get { return Localization.FileDialog_RCMR_Filter + "|*.prf"; }
     }
 
-    public static string PFX_Filter
+    public static string PXF_Filter
     {
       get { return Localization.FileDialog_RCMR_Filter + "|*.pxf"; }
     }

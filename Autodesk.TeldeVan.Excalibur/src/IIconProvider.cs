@@ -46,10 +46,7 @@ namespace Autodesk.TeldeVan.Excalibur
 
 		BitmapImage ModelGroupIcon { get; }
 
-		/// <summary>
-		/// The name is spelled ModeLayerIcon; implementations must use that spelling.
-		/// </summary>
-		BitmapImage ModeLayerIcon { get; }
+		BitmapImage ModelLayerIcon { get; }
 
 		BitmapImage WarningIcon { get; }
 

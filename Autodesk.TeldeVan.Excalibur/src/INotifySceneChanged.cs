@@ -1,16 +1,16 @@
 namespace Autodesk.TeldeVan.Excalibur
 {
-	#region NodeVisibityChangedEventHandler
+	#region NodeVisibilityChangedEventHandler
 	/**
 		<summary>  A delegate for handling a ReCap Mesh Revit node visibility change.  </summary>
 
 		<type_code>Rcmr/Delegate</type_code>
 	*/
 	#endregion
-	internal delegate void NodeVisibityChangedEventHandler(object sender, NodeVisibilityChangedEventArgs e);
+	internal delegate void NodeVisibilityChangedEventHandler(object sender, NodeVisibilityChangedEventArgs e);
 
 
-	#region SceneVisibityChangedEventHandler
+	#region SceneVisibilityChangedEventHandler
 	/**
 		<summary>  A delegate for handling a ReCap Mesh Revit Scene visibility change.  </summary>
 
@@ -25,7 +25,7 @@ namespace Autodesk.TeldeVan.Excalibur
 		<type_code>Rcmr/Delegate</type_code>
 	*/
 	#endregion
-	internal delegate void SceneVisibityChangedEventHandler(object sender, SceneVisibityChangedEventArgs e);
+	internal delegate void SceneVisibilityChangedEventHandler(object sender, SceneVisibilityChangedEventArgs e);
 
 
 	#region INotifySceneChanged
@@ -37,9 +37,6 @@ namespace Autodesk.TeldeVan.Excalibur
 	#endregion
 	internal interface INotifySceneChanged
 	{
-		/// <summary>
-		/// The delegate type name is spelled Visibity; subscribers must use that spelling.
-		/// </summary>
-		event SceneVisibityChangedEventHandler SceneVisibityChanged;
+		event SceneVisibilityChangedEventHandler SceneVisibilityChanged;
 	}
 }

@@ -166,9 +166,9 @@ namespace Autodesk.TeldeVan.Excalibur
       }
     }
     /// <summary>
-    /// Backed by the "Classification_Layer" image. The property name is used as it stands.
+    /// Backed by the "Classification_Layer" image.
     /// </summary>
-    public BitmapImage ModeLayerIcon
+    public BitmapImage ModelLayerIcon
     {
       get
       {

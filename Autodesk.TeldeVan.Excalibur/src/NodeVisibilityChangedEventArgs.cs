@@ -26,11 +26,11 @@ namespace Autodesk.TeldeVan.Excalibur
   /// <summary>
   /// Adds the owning render graph so scene-level listeners know which graph the node belongs to.
   /// </summary>
-  internal class SceneVisibityChangedEventArgs : NodeVisibilityChangedEventArgs
+  internal class SceneVisibilityChangedEventArgs : NodeVisibilityChangedEventArgs
   {
     private IRenderGraph m_RenderGraph;
 
-    internal SceneVisibityChangedEventArgs(IRenderGraph renderGraph, RenderGraphNode node)
+    internal SceneVisibilityChangedEventArgs(IRenderGraph renderGraph, RenderGraphNode node)
         : base(node)
     {
       m_RenderGraph = renderGraph;

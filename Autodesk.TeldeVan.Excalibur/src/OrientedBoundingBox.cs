@@ -29,7 +29,7 @@ namespace Autodesk.TeldeVan.Excalibur
       }
     }
 
-    internal XYZ XAXis
+    internal XYZ XAxis
     {
       get
       {
@@ -37,7 +37,7 @@ namespace Autodesk.TeldeVan.Excalibur
       }
     }
 
-    internal XYZ YAXis
+    internal XYZ YAxis
     {
       get
       {
@@ -45,7 +45,7 @@ namespace Autodesk.TeldeVan.Excalibur
       }
     }
 
-    internal XYZ ZAXis
+    internal XYZ ZAxis
     {
       get
       {

@@ -1120,7 +1120,7 @@ namespace Autodesk.TeldeVan.Excalibur
             }
 
             // Visibility is changed through the view page for every layer listed there.
-            m_CoordinationModelViewPage.UpdateAllVisibilites(isVisible);
+            m_CoordinationModelViewPage.UpdateAllVisibilities(isVisible);
         }
 
         private void getDockablePane(UIDocument uiDocument)
@@ -1431,7 +1431,7 @@ namespace Autodesk.TeldeVan.Excalibur
 
                     // The handler is unhooked before Dispose so a disposed graph cannot queue a
                     // persist-visibility job.
-                    renderGraph.SceneVisibityChanged -= RenderGraph_SceneVisibityChanged;
+                    renderGraph.SceneVisibilityChanged -= RenderGraph_SceneVisibilityChanged;
                     renderGraph.Dispose();
 
                     // Add the key to the list of renderGraphs to remove.
@@ -1533,7 +1533,7 @@ namespace Autodesk.TeldeVan.Excalibur
                         if (renderGraph != null)
                         {
                             // Subscribe to the scene visibility changed event and persist visibility state
-                            renderGraph.SceneVisibityChanged += RenderGraph_SceneVisibityChanged;
+                            renderGraph.SceneVisibilityChanged += RenderGraph_SceneVisibilityChanged;
                             // Start the direct context service
                             startDirectContext3DServer(renderGraph);
                             // FBASE-402 Now backwards compatible with file:///\\\ to allow project based models to be shared in Assets
@@ -1713,7 +1713,7 @@ namespace Autodesk.TeldeVan.Excalibur
             }
         }
 
-        void RenderGraph_SceneVisibityChanged(object sender, SceneVisibityChangedEventArgs e)
+        void RenderGraph_SceneVisibilityChanged(object sender, SceneVisibilityChangedEventArgs e)
         {
             // A view refresh is requested for every visibility change. The external event is
             // raised only when the handler reports that the job was queued.

@@ -82,7 +82,7 @@ namespace Autodesk.TeldeVan.Excalibur
       }
       else if (missingFileExtension.Contains("pxf"))
       {
-        filter = FileDialogFilters.PFX_Filter;
+        filter = FileDialogFilters.PXF_Filter;
       }
       else // "rcmr"
       {

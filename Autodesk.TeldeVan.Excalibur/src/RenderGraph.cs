@@ -10,7 +10,7 @@ namespace Autodesk.TeldeVan.Excalibur
   /// </summary>
   abstract internal class RenderGraph : IRenderGraph
   {
-    public event SceneVisibityChangedEventHandler SceneVisibityChanged;
+    public event SceneVisibilityChangedEventHandler SceneVisibilityChanged;
 
     private MetaDataTable m_AttributeExtents = new MetaDataTable();
     private PointfuseMetaData m_MetaData = new PointfuseMetaData();
@@ -95,9 +95,9 @@ namespace Autodesk.TeldeVan.Excalibur
     /// </summary>
     public void NotifyNodeVisibilityChanged(object sender, NodeVisibilityChangedEventArgs args)
     {
-      if (SceneVisibityChanged != null)
+      if (SceneVisibilityChanged != null)
       {
-        SceneVisibityChanged(sender, new SceneVisibityChangedEventArgs(this, args.Node));
+        SceneVisibilityChanged(sender, new SceneVisibilityChangedEventArgs(this, args.Node));
       }
     }
 

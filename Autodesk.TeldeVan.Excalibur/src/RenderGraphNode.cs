@@ -14,7 +14,7 @@ namespace Autodesk.TeldeVan.Excalibur
   {
     private static Color s_DefaultColor = new Color(199, 199, 199);
 
-    public event NodeVisibityChangedEventHandler NodeVisibilityChanged;
+    public event NodeVisibilityChangedEventHandler NodeVisibilityChanged;
 
     private string m_Name = string.Empty;
     protected Guid m_Id;
@@ -176,7 +176,7 @@ namespace Autodesk.TeldeVan.Excalibur
         // tree.
         OnNodeVisibilityChanged(args);
         if (m_Parent != null)
-          m_Parent.PropergateNodeVisibilityChange(args);
+          m_Parent.PropagateNodeVisibilityChange(args);
       }
     }
 
@@ -317,7 +317,7 @@ namespace Autodesk.TeldeVan.Excalibur
     /// <summary>
     /// Climbs parents until the root raises the event.
     /// </summary>
-    protected virtual void PropergateNodeVisibilityChange(NodeVisibilityChangedEventArgs args)
+    protected virtual void PropagateNodeVisibilityChange(NodeVisibilityChangedEventArgs args)
     {
       if (m_Parent == null)
       {
@@ -325,7 +325,7 @@ namespace Autodesk.TeldeVan.Excalibur
         return;
       }
 
-      m_Parent.PropergateNodeVisibilityChange(args);
+      m_Parent.PropagateNodeVisibilityChange(args);
     }
 
     public override string ToString()

@@ -44,7 +44,7 @@ namespace Autodesk.TeldeVan.Excalibur.Tests.PluginResources
       {
         Tuple.Create(FileDialogFilters.RCMR_Filter, "*.rcmr"),
         Tuple.Create(FileDialogFilters.PRF_Filter, "*.prf"),
-        Tuple.Create(FileDialogFilters.PFX_Filter, "*.pxf"),
+        Tuple.Create(FileDialogFilters.PXF_Filter, "*.pxf"),
         Tuple.Create(FileDialogFilters.RFT_Filter, "*.rft"),
         // The Import/Export Transform commands offer CSV, then TXT.
         Tuple.Create(FileDialogFilters.CSV_Filter + "|" + FileDialogFilters.TXT_Filter, "*.csv|*.txt"),

@@ -107,7 +107,7 @@ namespace Autodesk.TeldeVan.Excalibur.Common
     /// <summary>
     /// Shows or hides every node of every graph, listed in the tree or not.
     /// </summary>
-    internal void UpdateAllVisibilites(bool isVisible)
+    internal void UpdateAllVisibilities(bool isVisible)
     {
       foreach (IRenderGraph renderGraph in m_RenderGraphs)
       {

@@ -50,7 +50,7 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
                     break;
 
                 case RcmrRenderGraphNodeTypeEnum.ModelLayer:
-                    icon = iconProvider.ModeLayerIcon;
+                    icon = iconProvider.ModelLayerIcon;
                     break;
 
                 // Node types without a case return null, so callers must handle a missing icon.

@@ -890,7 +890,7 @@ namespace Autodesk.TeldeVan.Excalibur.Rcmr
                 {
                     rootNode.Name += " (" + renderGraph.SchemaName + ")";
                 }
-                rootNode.NodeVisibilityChanged += new NodeVisibityChangedEventHandler(renderGraph.NotifyNodeVisibilityChanged);
+                rootNode.NodeVisibilityChanged += new NodeVisibilityChangedEventHandler(renderGraph.NotifyNodeVisibilityChanged);
 
                 if (functionSerialiseVersion > 0)
                 {
