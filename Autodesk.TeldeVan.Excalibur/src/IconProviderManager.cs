@@ -32,7 +32,7 @@ namespace Autodesk.TeldeVan.Excalibur
 
       public IIconProvider GetIconProvider(IconSizeEnum iconSize)
       {
-        IconProvider prov = null; ;
+        IconProvider prov = null;
         // TryGetValue leaves prov null on a miss, so an unregistered size yields null.
         m_IconProviders.TryGetValue(iconSize, out prov);
         return (prov);

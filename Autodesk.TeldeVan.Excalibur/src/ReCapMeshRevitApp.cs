@@ -29,7 +29,7 @@ namespace Autodesk.TeldeVan.Excalibur
     [Regeneration(RegenerationOption.Manual)]
     public class ReCapMeshRevitApp : IExternalApplication
     {
-        #region Contants
+        #region Constants
         private const string RECAP_TABNAME = "ReCap Mesh";
         private const string RECAP_PANELNAME = "ReCap Mesh";
         private const string REFRESH_VIEW_COMMANDNAME = "RefreshView";

@@ -1,6 +1,6 @@
 namespace Autodesk.TeldeVan.Excalibur.Pvg
 {
-	#region RenderRenderGraphGeometryType_Enum
+	#region RenderGraphGeometryTypeEnum
 	/**
 		<summary>  DO NOT CHANGE THESE NUMBERS. They affect the internal workings of the library.  </summary>
 		<type_code>PointFuse/Enum</type_code>
